@@ -461,11 +461,11 @@ public class BattleBehaviour : WastelanderBehaviour, AttackObserver
 	{
 		if(result == AttackResult.Miss)
 		{
-			target.messanger.ShowMessage("Miss", StatusMessager.MessageType.Points);
+			target.messanger.ShowMessage("Miss", Target.Messanger.MessageType.Points);
 		}
 		else if(target.alive)
 		{
-			target.messanger.ShowMessage(Mathf.RoundToInt(hit.damage).ToString(), result == AttackResult.Crit ? StatusMessager.MessageType.Crit : StatusMessager.MessageType.Points);
+			target.messanger.ShowMessage(Mathf.RoundToInt(hit.damage).ToString(), result == AttackResult.Crit ? Target.Messanger.MessageType.Crit : Target.Messanger.MessageType.Points);
 		}
 	}
 

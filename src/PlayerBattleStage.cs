@@ -674,7 +674,7 @@ public class PlayerBattleStage: PlayerControllerStage, AttackObserver
 			{
                 // This shows the dialog's hit chance, computed the same way as the chance used
                 // when the part is picked.
-                var weaponSkill = player.GetWeaponSkill((Weapon)null);
+                var weaponSkill = player.GetWeaponSkill(weapon);
                 var hitChance = GetHitChance(weapon, hero.position, target, weaponSkill);
                 aimDialog.Show(target, hitChance);
 				state = State.Aim;

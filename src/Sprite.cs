@@ -94,7 +94,7 @@ public class Sprite : AObject
 		GameObject gameObject = new GameObject("Sprite");
 		Sprite sprite = gameObject.AddComponent<Sprite>();
 		sprite.parent = parent;
-		sprite.size = size;
+		sprite.SetSize(size);
 		return sprite;
 	}
 

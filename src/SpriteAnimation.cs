@@ -17,7 +17,7 @@ public class SpriteAnimation : MonoBehaviour {
 			this.sprite = sprite;
 			animationTimer = animationTime;
 			sprite.localScale = Vector3.one * scaleCurve.Evaluate(0);
-			sprite.SetColor(Color.Lerp(lastColor, firstColor, alphaCurve.Evaluate(0)));
+			sprite.SetColor(Color.Lerp(firstColor, lastColor, alphaCurve.Evaluate(0)));
 		}
 	}
 

@@ -1,0 +1,6 @@
+using UnityEngine;
+using System;
+using System.Collections.Generic;
+
+public class CampPoint : KeyPoint {
+}

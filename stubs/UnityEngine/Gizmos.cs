@@ -1,0 +1,21 @@
+// Stand-in for the Unity engine: Gizmos, editor drawing; there is no editor here, so drawing does nothing.
+namespace UnityEngine {
+	public static class Gizmos {
+		public static Color color { get; set; } = Color.white;
+
+		public static void DrawCube(Vector3 center, Vector3 size) {
+		}
+
+		public static void DrawWireCube(Vector3 center, Vector3 size) {
+		}
+
+		public static void DrawSphere(Vector3 center, float radius) {
+		}
+
+		public static void DrawWireSphere(Vector3 center, float radius) {
+		}
+
+		public static void DrawLine(Vector3 from, Vector3 to) {
+		}
+	}
+}

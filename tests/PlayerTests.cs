@@ -1,0 +1,321 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class PlayerTests : SceneTest {
+	const string SCENE = "player";
+	static readonly Vector3 START = new Vector3(1, 0, 2);
+
+	/// <summary>
+	/// A Game session scene: time engine, element controller, minimap, map, HUD and the battle
+	/// stage's systems, a Scenario with an empty saved car-part placement, and the Player with its
+	/// hero prefab, as a scene file holds them.
+	/// </summary>
+	static void BuildScene() {
+		TimeEngine timeEngine = Add<TimeEngine>(new GameObject("TimeEngine"));
+		Add<InteractiveElementController>(new GameObject("InteractiveElementController"));
+		MiniMapController miniMap = Add<MiniMapController>(new GameObject("MiniMap"));
+
+		GameObject carObject = new GameObject("Car");
+		carObject.SetActive(false);
+		Car car = Add<Car>(carObject);
+		car.components = new List<CarComponent>();
+
+		Transform startPoint = new GameObject("Start").transform;
+		startPoint.position = START;
+		startPoint.rotation = Quaternion.Euler(0, 90, 0);
+
+		GameObject scenarioObject = new GameObject("Scenario");
+		scenarioObject.SetActive(false);
+		Scenario scenario = Add<Scenario>(scenarioObject);
+		scenario.timeEngine = timeEngine;
+		scenario.miniMapController = miniMap;
+		scenario.car = car;
+		scenario.itemsPoints = new List<ItemLocationInfo>();
+		scenario.defaultStartPoint = startPoint;
+		scenario.itemBoxes = new ItemBox[0];
+		scenario.spawners = new Spawner[0];
+
+		Add<Map>(new GameObject("Map"));
+		Add<PlayerCursor>(new GameObject("PlayerCursor"));
+		HUD hud = Add<HUD>(new GameObject("HUD"));
+		hud.aimDialog = Add<AimDialog>(new GameObject("AimDialog"));
+		hud.messageView = Add<MessageView>(new GameObject("MessageView"));
+		hud.actionPointsBar = Add<ActionPointsBar>(new GameObject("ActionPointsBar"));
+		hud.itemBar = Add<ItemBar>(new GameObject("ItemBar"));
+		hud.menuButton = Add<UIButton>(new GameObject("Menu"));
+		hud.actionButton = Add<UIButton>(new GameObject("Action"));
+		hud.inventoryButton = Add<UIButton>(new GameObject("Inventory"));
+
+		GameObject playerObject = new GameObject("Player");
+		playerObject.SetActive(false);
+		Player player = Add<Player>(playerObject);
+		PlayerController controller = Add<PlayerController>(playerObject);
+		PlayerSkills skills = Add<PlayerSkills>(playerObject);
+		skills.abilityToSkillCurve = AnimationCurve.Linear(0, 0, 1, 1);
+		skills.pistolDefaultValues = new float[] { 0.1f, 0.2f, 0.3f };
+		Add<PlayerSoundController>(playerObject).audioSources = new[] { Add<AudioSource>(playerObject) };
+		controller.normalStage = Add<PlayerNormalStage>(playerObject);
+		PlayerBattleStage battle = controller.battleStage = Add<PlayerBattleStage>(playerObject);
+		battle.dynamicCamera = Add<DynamicCamera>(new GameObject("Camera"));
+		battle.fogOfWar = Add<FogOfWar>(new GameObject("Fog"));
+		battle.grenadeAimSystem = Add<GrenadeAimSystem>(new GameObject("GrenadeAim"));
+		battle.coverMarkSystem = Add<CoverMarkSystem>(new GameObject("CoverMarks"));
+		battle.rallyPointPrefab = Add<RallyPoint>(Prefab.Create("RallyPoint"));
+		battle.rallyPointPrefab.path = new List<Vector3>();
+		player.heroPrefab = UnitPrefab<Hero>("Hero");
+		scenario.player = player;
+
+		scenarioObject.SetActive(true);
+		playerObject.SetActive(true);
+	}
+
+	static T UnitPrefab<T>(string name) where T : Unit, new() {
+		GameObject go = Prefab.Create(name);
+		T unit = Add<T>(go);
+		Add<Movement>(go);
+		Add<NavMeshAgent>(go).speed = 4;
+		Add<Inventory>(go);
+		Add<AmmoController>(go);
+		Add<UnitView>(go);
+		Add<MiniMapPoint>(go);
+		Add<UnitSoundSystem>(go);
+		Add<EmotionSystem>(go);
+		Add<FogLogic>(go);
+		Add<Target.Messanger>(go);
+		Add<ElementInformation>(go);
+		Add<DialogView>(go);
+		return unit;
+	}
+
+	/// <summary>
+	/// Registers the scene, loads it as the host does and runs its first frame.
+	/// </summary>
+	static Player LoadScene() {
+		SceneManager.RegisterScene(SCENE, BuildScene);
+		SceneManager.LoadScene(SCENE);
+		EngineLoop.Step();
+		return Player.Find();
+	}
+
+	static void StartGameSession() {
+		Player.session = Player.Session.Game;
+		PlayerPrefsX.SetIntArray("player.0.scenario.items.map", new int[0]);
+	}
+
+	/// <summary>
+	/// A trader standing at the point, registered with the time engine in the Normal stage.
+	/// </summary>
+	static Wastelander SpawnTrader(Vector3 point, Quest quest) {
+		GameObject dialogPrefab = Prefab.Create("TraderDialog");
+		Dialog dialog = Add<Dialog>(dialogPrefab);
+
+		Wastelander prefab = UnitPrefab<Wastelander>("Trader");
+		WastelanderController controller = Add<WastelanderController>(prefab.gameObject);
+		TraderBehaviour trader = Add<TraderBehaviour>(prefab.gameObject);
+		trader.defaultDialog = dialog;
+		trader.quests = quest != null ? new List<Quest> { quest } : new List<Quest>();
+		controller.normalBehaviour = trader;
+		controller.battleBehaviour = Add<PassiveBattleBehaviour>(prefab.gameObject);
+		controller.noneBehaviour = trader;
+		prefab.interactionRadius = 2;
+
+		Wastelander wastelander = prefab.Instantiate<Wastelander>(point, Quaternion.identity, "trader");
+		EngineLoop.Step();
+		return wastelander;
+	}
+
+	static bool Near(Vector3 a, Vector3 b) {
+		return Vector3.Distance(a, b) < 0.05f;
+	}
+
+	[Fact]
+	public void HeroIsSpawnedAtTheStartLocationWhenTheScenarioIsInitialized() {
+		StartGameSession();
+		Hero spawned = null;
+		SceneManager.RegisterScene(SCENE, BuildScene);
+		SceneManager.LoadScene(SCENE);
+		Player player = Player.Find();
+		player.onHeroSpawned += (p, hero) => spawned = hero;
+		Assert.Null(player.hero);
+
+		EngineLoop.Step();
+
+		Assert.Same(player.hero, spawned);
+		Assert.True(Near(START, spawned.position));
+		Assert.True(Near(Vector3.right, spawned.forward));
+		Assert.Same(player.controller.normalStage, player.controller.activeStage);
+	}
+
+	[Fact]
+	public void SkillsStartFromTheDifficultyDefaultsImproveWithUseAndAreSaved() {
+		StartGameSession();
+		PlayerPrefs.SetInt("player.0.difficulty", 2);
+		Player player = LoadScene();
+		float start = player.GetWeaponSkill(WeaponType.Pistol);
+		Assert.Equal(0.3f, start, 4);
+
+		player.ImproveSkill(WeaponType.Pistol);
+		float improved = player.GetWeaponSkill(WeaponType.Pistol);
+		Assert.Equal(0.305f, improved, 4);
+		player.SaveData();
+
+		Player next = LoadScene();
+		Assert.NotSame(player, next);
+		Assert.Equal(improved, next.GetWeaponSkill(WeaponType.Pistol), 4);
+	}
+
+	[Fact]
+	public void ReputationUpdateRaisesTheEventAndIsKeptForTheNextSession() {
+		StartGameSession();
+		Player player = LoadScene();
+		int delta = 0;
+		player.onReputationUpdated += (p, d) => delta = d;
+
+		player.UpdateReputation(-3);
+		player.UpdateReputation(5);
+
+		Assert.Equal(5, delta);
+		Assert.Equal(2, player.reputation);
+		player.SaveData();
+		Assert.Equal(2, LoadScene().reputation);
+	}
+
+	[Fact]
+	public void TapWalksTheHero() {
+		StartGameSession();
+		Player player = LoadScene();
+		Vector3 point = new Vector3(6, 0, 2);
+
+		player.controller.OnTap(point);
+		EngineLoop.Run(3);
+
+		Assert.True(Near(point, player.hero.position));
+	}
+
+	[Fact]
+	public void TapOnAWastelanderFocusesItAndASecondTapWithinItsRadiusOpensTheDialog() {
+		StartGameSession();
+		Player player = LoadScene();
+		PlayerController controller = player.controller;
+		Wastelander trader = SpawnTrader(START + new Vector3(5, 0, 0), null);
+
+		// Out of the trader's interactionRadius two taps neither turn it nor open a dialog.
+		controller.OnElementTap(trader);
+		controller.OnElementTap(trader);
+		Assert.Null(controller.dialog);
+		Assert.True(Near(Vector3.forward, trader.forward));
+
+		controller.OnTap(START + new Vector3(4, 0, 0));
+		EngineLoop.Run(2);
+		controller.OnElementTap(trader);
+		Assert.Null(controller.dialog);
+		Assert.True(Near(Vector3.left, trader.forward));
+
+		controller.OnElementTap(trader);
+		Assert.NotNull(controller.dialog);
+		Assert.Same(trader.controller.normalBehaviour, controller.dialog.behaviour);
+	}
+
+	[Fact]
+	public void AttackStartsABattleWhoseStageTakesThePlayersTurnUntilItEnds() {
+		StartGameSession();
+		PlayerController controller = LoadScene().controller;
+		Wastelander trader = SpawnTrader(START + new Vector3(3, 0, 0), null);
+		TimeEngine timeEngine = TimeEngine.Find();
+
+		controller.Attack(trader);
+		EngineLoop.Step(3);
+
+		Assert.Equal(TimeEngine.Stage.Battle, timeEngine.stage);
+		Assert.Same(trader.controller, timeEngine.battleInitiator);
+		Assert.Same(controller.battleStage, controller.activeStage);
+		Assert.Equal(PlayerBattleStage.State.Ready, controller.battleStage.state);
+
+		// The action button ends the turn; the passive trader does not keep the battle going.
+		controller.OnActionButtonClicked();
+		EngineLoop.Step(5);
+
+		Assert.Equal(TimeEngine.Stage.Normal, timeEngine.stage);
+		Assert.Same(controller.normalStage, controller.activeStage);
+		Assert.Equal("Victory!", UIController.Find<HUD>().messageView.message);
+	}
+
+	[Fact]
+	public void QuestTakenThroughADialogIsInitiatedAndCompletingItAddsItsReputation() {
+		StartGameSession();
+		Player player = LoadScene();
+		ReputationItemQuest quest = Add<ReputationItemQuest>(new GameObject("Quest"));
+		quest.id = "water";
+		quest.reputation = 4;
+		Wastelander trader = SpawnTrader(START + Vector3.right, quest);
+		player.controller.StartDialog(trader);
+		Dialog dialog = player.controller.dialog;
+
+		Assert.False(dialog.CompleteQuest());
+		Assert.Same(quest, dialog.TakeQuest());
+		Assert.True(quest.initiated);
+		Assert.True(dialog.CompleteQuest());
+
+		Assert.True(quest.completed);
+		Assert.Equal(4, player.reputation);
+		Assert.Null(dialog.TakeQuest());
+		dialog.Close();
+		EngineLoop.Step();
+		Assert.True(player.controller.dialog == null);
+	}
+
+	[Fact]
+	public void RespawnReloadsTheScene() {
+		StartGameSession();
+		Player player = LoadScene();
+		Hero hero = player.hero;
+
+		player.controller.Respawn();
+		EngineLoop.Step();
+
+		Assert.True(player == null && hero == null);
+		Player next = Player.Find();
+		Assert.NotNull(next.hero);
+		Assert.True(Near(START, next.hero.position));
+	}
+
+	[Fact]
+	public void SavedHeroPoseIsWhereTheHeroStartsTheNextSession() {
+		StartGameSession();
+		Player player = LoadScene();
+		Vector3 point = new Vector3(-3, 0, 7);
+		player.hero.position = point;
+		player.hero.transform.rotation = Quaternion.Euler(0, 180, 0);
+		player.SaveData();
+
+		Hero hero = LoadScene().hero;
+
+		Assert.True(Near(point, hero.position));
+		Assert.True(Near(Vector3.back, hero.forward));
+	}
+
+	[Fact]
+	public void ExploredPlacesAreVisibleOnTheMiniMapAndKept() {
+		StartGameSession();
+		Player player = LoadScene();
+		MiniMapController miniMap = MiniMapController.Find();
+		int updates = 0;
+		miniMap.onVisibilityUpdated += m => updates++;
+		Vector3 far = START + new Vector3(30, 0, 0);
+		Assert.True(miniMap.GetVisibility(START));
+		Assert.False(miniMap.GetVisibility(far));
+
+		player.controller.OnTap(far);
+		EngineLoop.Run(9);
+
+		Assert.True(updates > 0);
+		Assert.True(miniMap.GetVisibility(far + new Vector3(0, 0, 5)));
+		Assert.False(miniMap.GetVisibility(far + new Vector3(0, 0, 20)));
+		miniMap.SaveData();
+		LoadScene();
+		Assert.True(MiniMapController.Find().GetVisibility(far));
+	}
+}
