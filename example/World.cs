@@ -90,6 +90,7 @@ public static class World {
 		car.requiredComponents = new List<Item>();
 		car.model = car.transform;
 		car.animatedComponents = new Transform[0];
+		car.audioSource = carObject.AddComponent<AudioSource>();
 
 		GameObject scenarioObject = new GameObject("Scenario");
 		scenarioObject.SetActive(false);

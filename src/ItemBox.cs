@@ -49,11 +49,14 @@ public class ItemBox : InteractiveElement {
 	}
 
 	/// <summary>
-	/// Moves the item from the box to the taker's inventory.
+	/// Moves the item from the box to the taker's inventory; a quest item tells the Scenario it was taken.
 	/// </summary>
 	public void TakeItem(Item item, Unit taker) {
 		items.Remove(item);
 		taker.AddItem(item);
+		if (item.quest) {
+			Scenario.Find().OnQuestItemTaken(item);
+		}
 		if (owner) {
 			Zone.Warning warning = new Zone.Warning();
 			warning.point = position;

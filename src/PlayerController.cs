@@ -45,6 +45,10 @@ public class PlayerController : TimeEngineListener {
 		player = GetComponent<Player>();
 		soundController = GetComponent<PlayerSoundController>();
 		player.onHeroSpawned += OnHeroSpawned;
+		HUD hud = UIController.Find<HUD>();
+		hud.menuButton.onClicked += button => OnGameMenuOpen();
+		hud.actionButton.onClicked += button => OnActionButtonClicked();
+		hud.inventoryButton.onClicked += button => OnInventoryOpen();
 	}
 
 	/// <summary>
@@ -126,8 +130,15 @@ public class PlayerController : TimeEngineListener {
 		return activeStage.UseGrenade(grenade);
 	}
 
+	/// <summary>
+	/// The hero uses the item once the active stage allows it.
+	/// </summary>
 	public bool UseInventoryItem(Item item) {
-		return activeStage.UseInventoryItem(item);
+		if (activeStage.UseInventoryItem(item)) {
+			hero.UseItem(item, 1);
+			return true;
+		}
+		return false;
 	}
 
 	public void OnInventoryItemSelect(InventoryScreen inventoryScreen, Item item) {

@@ -214,11 +214,16 @@ public class Unit : Target {
 	}
 
 	/// <summary>
-	/// Uses count of item: a MedKit heals its heal per count and is used up.
+	/// Uses count of item: a weapon or armour is equipped, a MedKit heals its heal per count and is
+	/// used up.
 	/// </summary>
 	public void UseItem(Item item, int count) {
 		MedKit medKit = item as MedKit;
-		if (medKit != null) {
+		if (item is Weapon) {
+			EquipWeapon((Weapon)item);
+		} else if (item is Armor) {
+			EquipArmor((Armor)item);
+		} else if (medKit != null) {
 			RestoreHealth(medKit.heal * count);
 			RemoveItem(medKit);
 			medKit.Remove();
