@@ -200,6 +200,7 @@ public class HunterSpawner : Spawner
 		PlayerPrefs.DeleteKey(WASTLELANDER_ROTATION);
 		timer = respawnCooldown;
 		spawnPointIndex = Random.Range(0, spawnPoints.Length);
+		enabled = true;
 	}
 
 	public override void SaveData()

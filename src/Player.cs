@@ -50,6 +50,7 @@ public class Player : MonoBehaviour {
 
 	static string HERO_POSITION { get { return string.Format("player.{0}.hero.position", id); } }
 	static string HERO_ROTATION { get { return string.Format("player.{0}.hero.rotation", id); } }
+	string HERO_ITEMS { get { return string.Format("player.{0}.hero.items", id); } }
 	string REPUTATION { get { return string.Format("player.{0}.reputation", id); } }
 	string EXPERIENCE { get { return string.Format("player.{0}.experience", id); } }
 	string ACCESS_KEYS { get { return string.Format("player.{0}.access.keys", id); } }
@@ -105,6 +106,12 @@ public class Player : MonoBehaviour {
 		Map.Location location = scenario.GetStartLocation();
 		hero = heroPrefab.Instantiate<Hero>(location.position, location.rotation, "hero");
 		hero.onDied += OnHeroDied;
+		// The saved items come back with the hero; a recall starts him empty-handed.
+		if (PlayerPrefs.HasKey(HERO_ITEMS)) {
+			foreach (Item item in ItemLibrary.LoadItems(HERO_ITEMS)) {
+				hero.AddItem(item);
+			}
+		}
 
 		if (onHeroSpawned != null) {
 			onHeroSpawned(this, hero);
@@ -190,6 +197,7 @@ public class Player : MonoBehaviour {
 		PlayerPrefs.SetFloat(EXPERIENCE, experience);
 		PlayerPrefs.SetString(ACCESS_KEYS, string.Join("\n", accessKeys));
 		PlayerPrefs.SetString(WARNINGS, string.Join("\n", warnings));
+		ItemLibrary.SaveItems(HERO_ITEMS, hero.inventory.items);
 		skills.SaveData();
 	}
 
@@ -198,6 +206,7 @@ public class Player : MonoBehaviour {
 	/// </summary>
 	public void Recall() {
 		session = Session.Recall;
+		PlayerPrefs.DeleteKey(HERO_ITEMS);
 	}
 
 	static void LoadSet(string key, HashSet<string> set) {

@@ -180,7 +180,7 @@ public class ProBattleLogic : BattleBehaviourLogic
         for (int i = 0; i < covers.Length; i++)
         {
             ObstacleCover obstacleCover = covers[i];
-            if (Utils.IsRangeLow(obstacleCover.position, target, range) && CheckComradesInCover(obstacleCover))
+            if (Utils.IsRangeLow(obstacleCover.position, target, range) && !CheckComradesInCover(obstacleCover))
             {
                 Vector3 attackPoint = obstacleCover.GetAttackPoint(target);
                 if (Utils.IsRangeLow(attackPoint, target, range) && map.CheckPoint(attackPoint, 0.5f))

@@ -321,7 +321,7 @@ public class ScavengerBehaviour : WastelanderBehaviour
 					{
 						timer -= deltaTime;
 
-						if ( wastelander.healthRate < 0f )
+						if ( wastelander.healthRate < 1f )
 						{
 							wastelander.RestoreHealth( 2f * deltaTime );
 						}

@@ -54,7 +54,7 @@ public class StrangerBehaviour : WastelanderBehaviour
 		wastelander.movement.SetUseNavMeshAgent( true );
 		wastelander.UnequipWeapon();
 		
-		if ( wastelander.healthRate < 0f )
+		if ( wastelander.healthRate < 1f )
 		{
 			CampPoint campPoint = zone.GetClosestCampPoint( wastelander.position );
 
@@ -289,7 +289,7 @@ public class StrangerBehaviour : WastelanderBehaviour
 					{
 						waitTimer -= deltaTime;
 
-						if ( wastelander.healthRate < 0f )
+						if ( wastelander.healthRate < 1f )
 						{
 							wastelander.RestoreHealth( 2f * deltaTime );
 						}
