@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 /// <summary>
 /// The start: registers the demo scene as the host would load a scene file, runs the player loop
@@ -15,11 +14,7 @@ public static class Program {
 		PlayerPrefs.path = "example-prefs.txt";
 		PlayerPrefs.DeleteAll();
 		UnityEngine.Random.InitState(7);
-		SceneManager.RegisterScene(SCENE, BuildScene);
-		SceneManager.LoadScene(SCENE);
-		EngineLoop.Step();
-
-		Player player = Player.Find();
+		Player player = World.Load(SCENE, BuildScene);
 		Scenario scenario = Scenario.Find();
 		TimeEngine timeEngine = TimeEngine.Find();
 		Log("session " + Player.session + ", hero at " + player.hero.position + " carrying " + Names(player.hero.inventory.items));
@@ -134,20 +129,20 @@ public static class Program {
 
 		ItemLibrary library = World.Make<ItemLibrary>("ItemLibrary");
 		library.items = new List<Item> { pistol, bullets, medKit, knife, wheel, battery };
-		library.startingKits = new[] { Kit(knife), Kit(knife, medKit), Kit(pistol, bullets) };
-		library.traderSets = new[] { Kit(medKit) };
+		library.startingKits = new[] { World.Kit(knife), World.Kit(knife, medKit), World.Kit(pistol, bullets) };
+		library.traderSets = new[] { World.Kit(medKit) };
 
 		BattleHelper helper = World.Make<BattleHelper>("BattleHelper");
 		helper.securePoints = new[] { new Vector3(16, 0, 4), new Vector3(16, 0, -4) };
 		helper.banditsPoints = new[] { new Vector3(13, 0, 2) };
 
 		Zone zone = World.Make<Zone>("Badlands");
-		zone.wanderPoints.Add(Point<WanderPoint>("Dunes", -12, 6));
-		zone.wanderPoints.Add(Point<WanderPoint>("Bones", -14, -6));
-		zone.campPoints.Add(Point<CampPoint>("Camp", 14, 6));
+		zone.wanderPoints.Add(World.Point<WanderPoint>("Dunes", -12, 6));
+		zone.wanderPoints.Add(World.Point<WanderPoint>("Bones", -14, -6));
+		zone.campPoints.Add(World.Point<CampPoint>("Camp", 14, 6));
 
 		PatrolPoint patrol = World.Make<PatrolPoint>("Patrol");
-		patrol.points = new[] { Point<WanderPoint>("Gate", 12, -2).transform, Point<WanderPoint>("Tower", 12, 4).transform };
+		patrol.points = new[] { World.Point<WanderPoint>("Gate", 12, -2).transform, World.Point<WanderPoint>("Tower", 12, 4).transform };
 		BanditSpawner banditSpawner = World.Make<BanditSpawner>("BanditSpawner");
 		banditSpawner.id = "bandit";
 		banditSpawner.position = new Vector3(12, 0, 0);
@@ -166,18 +161,16 @@ public static class Program {
 		World.BuildGame(scenario => {
 			scenario.map.width = scenario.map.height = 48;
 			scenario.map.transform.position = new Vector3(-24, 0, -24);
-			Obstacle wall = World.Make<Obstacle>("Wall");
-			wall.transform.position = new Vector3(6, 0, 3);
-			wall.gameObject.AddComponent<BoxCollider>().size = new Vector3(1, 2, 3);
+			World.Wall(new Vector3(6, 0, 3), new Vector3(1, 2, 3));
 
-			scenario.player.heroPrefab.defaultWeapon = World.WeaponPrefab<Weapon>("Fists", 1.5f, 2, 5);
+			scenario.player.heroPrefab.defaultWeapon = World.Fists();
 			scenario.car.position = new Vector3(-3, 0, -3);
 			scenario.car.id = "car";
 			scenario.car.activeRadius = 2;
 			scenario.car.components = new List<CarComponent> { wheel, battery };
 			scenario.introStartPoint.position = Vector3.zero;
-			scenario.introInfo.itemLocationInfo = ItemPoint("IntroPoint", 2, 2);
-			scenario.itemsPoints = new List<ItemLocationInfo> { scenario.introInfo.itemLocationInfo, ItemPoint("OldWell", -8, 5), ItemPoint("Wreck", 6, -8) };
+			scenario.introInfo.itemLocationInfo = World.ItemPoint("IntroPoint", 2, 2);
+			scenario.itemsPoints = new List<ItemLocationInfo> { scenario.introInfo.itemLocationInfo, World.ItemPoint("OldWell", -8, 5), World.ItemPoint("Wreck", 6, -8) };
 			scenario.recallStorage = World.Make<RecallStorageBox>("RecallStorage");
 			scenario.recallStorage.id = "recall";
 			scenario.itemBoxes = new ItemBox[] { scenario.recallStorage };
@@ -189,7 +182,7 @@ public static class Program {
 			scenario.saviorSpawner = World.Make<SaviorSpawner>("SaviorSpawner");
 			scenario.saviorSpawner.id = "savior";
 			scenario.saviorSpawner.position = new Vector3(-6, 0, -6);
-			scenario.saviorSpawner.campPoint = Point<CampPoint>("SaviorCamp", -5, -3);
+			scenario.saviorSpawner.campPoint = World.Point<CampPoint>("SaviorCamp", -5, -3);
 			scenario.saviorSpawner.recallPoint = scenario.recallStartPoint;
 			scenario.saviorSpawner.saviorPrefab = SaviorPrefab();
 
@@ -204,25 +197,6 @@ public static class Program {
 	static void Watch(Unit unit) {
 		unit.onHit += (target, hit) => Log(target.name + " hit for " + Mathf.RoundToInt(hit.damage) + ", health " + target.healthToInt);
 		unit.onDestroyed += target => Log(target.name + " is dead");
-	}
-
-	static ItemLibrary.ItemsKit Kit(params Item[] items) {
-		ItemLibrary.ItemsKit kit = new ItemLibrary.ItemsKit();
-		kit.items = items;
-		return kit;
-	}
-
-	static T Point<T>(string name, float x, float z) where T : Component, new() {
-		T point = World.Make<T>(name);
-		point.transform.position = new Vector3(x, 0, z);
-		return point;
-	}
-
-	static ItemLocationInfo ItemPoint(string name, float x, float z) {
-		ItemLocationInfo point = Point<ItemLocationInfo>(name, x, z);
-		point.box = point.gameObject.AddComponent<ItemBox>();
-		point.box.id = name;
-		return point;
 	}
 
 	static Wastelander BanditPrefab() {
@@ -243,22 +217,12 @@ public static class Program {
 	}
 
 	static Wastelander SaviorPrefab() {
-		Wastelander prefab = World.UnitPrefab<Wastelander>("Savior");
-		SaviorBehaviour normal = prefab.gameObject.AddComponent<SaviorBehaviour>();
-		normal.defaultDialog = Prefab.Create("SaviorDialog").AddComponent<Dialog>();
-		return World.WastelanderPrefab("Savior", normal, prefab.gameObject.AddComponent<PassiveBattleBehaviour>());
+		return World.WastelanderPrefab<SaviorBehaviour>("Savior", normal => normal.defaultDialog = World.DialogPrefab("SaviorDialog"));
 	}
 
 	static Beast BeastPrefab() {
-		Beast prefab = World.UnitPrefab<Beast>("Dog");
-		BeastController controller = prefab.gameObject.AddComponent<BeastController>();
-		controller.beast = prefab;
-		controller.viewpoint = prefab.transform;
-		NormalBeastBehaviour normal = prefab.gameObject.AddComponent<NormalBeastBehaviour>();
-		normal.waitTime = new Interval(1, 2);
-		controller.normalBehaviour = normal;
-		controller.battleBehaviour = prefab.gameObject.AddComponent<BattleBeastBehaviour>();
-		controller.noneBehaviour = prefab.gameObject.AddComponent<BeastNoneBehaviour>();
+		Beast prefab = World.BeastPrefab("Dog");
+		prefab.GetComponent<NormalBeastBehaviour>().waitTime = new Interval(1, 2);
 		return prefab;
 	}
 }

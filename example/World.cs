@@ -1,14 +1,68 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;
+using UnityEngine.SceneManagement;
 
 /// <summary>
 /// The host's part: builds in code what a Unity scene file and its prefabs hold. The example and
 /// the tests build their scenes with it.
 /// </summary>
 public static class World {
-	public static T Make<T>(string name) where T : Component, new() {
-		return new GameObject(name).AddComponent<T>();
+	/// <summary>
+	/// A scene object with the component, under parent if one is given.
+	/// </summary>
+	public static T Make<T>(string name, Component parent = null) where T : Component, new() {
+		GameObject go = new GameObject(name);
+		if (parent != null) {
+			go.transform.parent = parent.transform;
+		}
+		return go.AddComponent<T>();
+	}
+
+	/// <summary>
+	/// A scene object with the component, standing at (x, 0, z).
+	/// </summary>
+	public static T Point<T>(string name, float x, float z) where T : Component, new() {
+		T point = Make<T>(name);
+		point.transform.position = new Vector3(x, 0, z);
+		return point;
+	}
+
+	/// <summary>
+	/// An item point at (x, 0, z) with its box, the box's id the point's name.
+	/// </summary>
+	public static ItemLocationInfo ItemPoint(string name, float x, float z) {
+		ItemLocationInfo point = Point<ItemLocationInfo>(name, x, z);
+		point.box = point.gameObject.AddComponent<ItemBox>();
+		point.box.id = name;
+		return point;
+	}
+
+	/// <summary>
+	/// A wall: an obstacle whose box of the given size stands at centre.
+	/// </summary>
+	public static Obstacle Wall(Vector3 centre, Vector3 size) {
+		GameObject wall = new GameObject("Wall");
+		wall.transform.position = centre;
+		wall.AddComponent<BoxCollider>().size = size;
+		return wall.AddComponent<Obstacle>();
+	}
+
+	/// <summary>
+	/// A spawner of the zone at (x, 0, z) with the id.
+	/// </summary>
+	public static T Spawner<T>(Zone zone, string id, float x, float z) where T : Spawner, new() {
+		T spawner = Point<T>(id, x, z);
+		spawner.id = id;
+		zone.spawners.Add(spawner);
+		return spawner;
+	}
+
+	/// <summary>
+	/// A kit of the items, for the library's starting kits and trader sets.
+	/// </summary>
+	public static ItemLibrary.ItemsKit Kit(params Item[] items) {
+		return new ItemLibrary.ItemsKit { items = items };
 	}
 
 	/// <summary>
@@ -46,6 +100,39 @@ public static class World {
 		return prefab;
 	}
 
+	/// <summary>
+	/// A wastelander prefab with the normal behaviour T (set up by setup), passive in battle.
+	/// </summary>
+	public static Wastelander WastelanderPrefab<T>(string name, System.Action<T> setup = null) where T : WastelanderBehaviour, new() {
+		Wastelander prefab = UnitPrefab<Wastelander>(name);
+		T normal = prefab.gameObject.AddComponent<T>();
+		if (setup != null) {
+			setup(normal);
+		}
+		return WastelanderPrefab(name, normal, prefab.gameObject.AddComponent<PassiveBattleBehaviour>());
+	}
+
+	/// <summary>
+	/// A beast prefab whose controller holds the normal, battle and none beast behaviours.
+	/// </summary>
+	public static Beast BeastPrefab(string name) {
+		Beast prefab = UnitPrefab<Beast>(name);
+		BeastController controller = prefab.gameObject.AddComponent<BeastController>();
+		controller.beast = prefab;
+		controller.viewpoint = prefab.transform;
+		controller.normalBehaviour = prefab.gameObject.AddComponent<NormalBeastBehaviour>();
+		controller.battleBehaviour = prefab.gameObject.AddComponent<BattleBeastBehaviour>();
+		controller.noneBehaviour = prefab.gameObject.AddComponent<BeastNoneBehaviour>();
+		return prefab;
+	}
+
+	/// <summary>
+	/// A dialog prefab of the name.
+	/// </summary>
+	public static Dialog DialogPrefab(string name) {
+		return Prefab.Create(name).AddComponent<Dialog>();
+	}
+
 	public static T ItemPrefab<T>(string name) where T : Item, new() {
 		T item = Prefab.Create(name).AddComponent<T>();
 		item.title = name;
@@ -58,6 +145,49 @@ public static class World {
 		weapon.requiredPoints = requiredPoints;
 		weapon.damage = new Interval(damage, damage);
 		return weapon;
+	}
+
+	/// <summary>
+	/// Bare hands, a unit's default weapon.
+	/// </summary>
+	public static Weapon Fists() {
+		return WeaponPrefab<Weapon>("Fists", 1.5f, 2, 5);
+	}
+
+	/// <summary>
+	/// A club that always hits for 10.
+	/// </summary>
+	public static Weapon Club() {
+		Weapon club = WeaponPrefab<Weapon>("Club", 1.5f, 2, 10);
+		club.accuracy = 1;
+		club.rangePenalty = 0;
+		return club;
+	}
+
+	/// <summary>
+	/// A Game session whose car parts placement was saved empty.
+	/// </summary>
+	public static void StartGameSession() {
+		Player.session = Player.Session.Game;
+		PlayerPrefsX.SetIntArray("player.0.scenario.items.map", new int[0]);
+	}
+
+	/// <summary>
+	/// The host registers the scene, loads it and runs its first frame.
+	/// </summary>
+	public static Player Load(string scene, System.Action build) {
+		SceneManager.RegisterScene(scene, build);
+		SceneManager.LoadScene(scene);
+		EngineLoop.Step();
+		return Player.Find();
+	}
+
+	/// <summary>
+	/// The next run of the game: the engine starts empty and the prefs are read from the file.
+	/// </summary>
+	public static void Restart() {
+		EngineLoop.Reset();
+		PlayerPrefs.path = PlayerPrefs.path;
 	}
 
 	/// <summary>

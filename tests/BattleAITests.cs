@@ -15,13 +15,6 @@ public class BattleAITests : SceneTest {
 
 	Hero hero { get { return player.hero; } }
 
-	static Weapon Club() {
-		Weapon club = World.WeaponPrefab<Weapon>("Club", 1.5f, 2, 10);
-		club.accuracy = 1;
-		club.rangePenalty = 0;
-		return club;
-	}
-
 	/// <summary>A rifle of the given range that always hits, and its rounds.</summary>
 	static Item[] Rifle(float range) {
 		RangeWeapon rifle = (RangeWeapon)World.WeaponPrefab<RangeWeapon>("Rifle", range, 2, 10);
@@ -53,18 +46,13 @@ public class BattleAITests : SceneTest {
 		if (setup != null) {
 			setup(battle);
 		}
-		BanditSpawner spawner = World.Make<BanditSpawner>("Spawner" + zone.spawners.Count);
-		spawner.id = spawner.name;
-		spawner.position = point;
+		BanditSpawner spawner = World.Spawner<BanditSpawner>(zone, "Spawner" + zone.spawners.Count, point.x, point.z);
 		spawner.transform.rotation = Quaternion.LookRotation(-point);
-		spawner.patrolPoint = World.Make<PatrolPoint>("Patrol");
-		spawner.patrolPoint.transform.position = point;
+		spawner.patrolPoint = World.Point<PatrolPoint>("Patrol", point.x, point.z);
 		spawner.patrolPoint.points = new[] { spawner.patrolPoint.transform };
 		spawner.wastelanderPrefab = prefab;
 		spawner.level = kits.Count;
-		kits.Add(new ItemLibrary.ItemsKit());
-		kits[spawner.level].items = items;
-		zone.spawners.Add(spawner);
+		kits.Add(World.Kit(items));
 		return spawner;
 	}
 
@@ -89,8 +77,7 @@ public class BattleAITests : SceneTest {
 	/// the hero.
 	/// </summary>
 	void Start(Action<Scenario> setup = null) {
-		Player.session = Player.Session.Game;
-		PlayerPrefsX.SetIntArray("player.0.scenario.items.map", new int[0]);
+		World.StartGameSession();
 		World.Make<ItemLibrary>("ItemLibrary").startingKits = kits.ToArray();
 		player = World.BuildGame(setup);
 		EngineLoop.Run(0.5f);
@@ -111,7 +98,7 @@ public class BattleAITests : SceneTest {
 		MedKit medKit = World.ItemPrefab<MedKit>("MedKit");
 		medKit.heal = 30;
 		medKit.usePoints = 2;
-		WastelanderSpawner spawner = Spawn<BattleBehaviour>(new Vector3(1, 0, 0), new Item[] { Club(), medKit }, b => Logic<RamboBattleLogic>(b));
+		WastelanderSpawner spawner = Spawn<BattleBehaviour>(new Vector3(1, 0, 0), new Item[] { World.Club(), medKit }, b => Logic<RamboBattleLogic>(b));
 		Start();
 		Wastelander enemy = spawner.wastelander;
 		enemy.TakeHit(80, 0);
@@ -155,7 +142,7 @@ public class BattleAITests : SceneTest {
 	public void PassiveUnitPassesAndItsFirstHitCostsReputationOnce() {
 		WastelanderSpawner enemy = Spawn<BattleBehaviour>(new Vector3(5, 0, 0), new Item[0], b => Logic<UniversalBattleLogic>(b));
 		WastelanderSpawner passive = Spawn<PassiveBattleBehaviour>(new Vector3(1, 0, 1), new Item[0], b => b.reputationPenalty = -5, 0);
-		Start(scenario => scenario.player.heroPrefab.defaultWeapon = Club());
+		Start(scenario => scenario.player.heroPrefab.defaultWeapon = World.Club());
 		Wastelander unit = passive.wastelander;
 		Assert.True(unit.inCover);
 
@@ -174,11 +161,8 @@ public class BattleAITests : SceneTest {
 
 	/// <summary>A wall with a cover beside it at point, on the side away from the hero.</summary>
 	static ObstacleCover Cover(Vector3 wall, Vector3 point) {
-		Obstacle obstacle = World.Make<Obstacle>("Wall");
-		obstacle.transform.position = wall;
-		obstacle.gameObject.AddComponent<BoxCollider>().size = new Vector3(1, 2, 1);
-		ObstacleCover cover = World.Make<ObstacleCover>("Cover");
-		cover.transform.position = point;
+		Obstacle obstacle = World.Wall(wall, new Vector3(1, 2, 1));
+		ObstacleCover cover = World.Point<ObstacleCover>("Cover", point.x, point.z);
 		cover.obstacle = obstacle;
 		return cover;
 	}
@@ -266,25 +250,14 @@ public class BattleAITests : SceneTest {
 	}
 
 	BeastSpawner SpawnBeast(Vector3 point) {
-		Beast prefab = World.UnitPrefab<Beast>("Dog");
+		BeastSpawner spawner = World.Spawner<BeastSpawner>(zone, "Beasts" + zone.spawners.Count, point.x, point.z);
+		spawner.transform.rotation = Quaternion.LookRotation(-point);
+		Beast prefab = spawner.beastPrefab = World.BeastPrefab("Dog");
 		prefab.attackRange = 1;
 		prefab.damage = new Interval(10, 10);
 		prefab.hitChance = 1;
 		prefab.critChance = 0;
-		BeastController controller = prefab.gameObject.AddComponent<BeastController>();
-		controller.beast = prefab;
-		controller.viewpoint = prefab.transform;
-		controller.normalBehaviour = prefab.gameObject.AddComponent<NormalBeastBehaviour>();
-		BattleBeastBehaviour battle = prefab.gameObject.AddComponent<BattleBeastBehaviour>();
-		battle.aggroDistance = 6;
-		controller.battleBehaviour = battle;
-		controller.noneBehaviour = prefab.gameObject.AddComponent<BeastNoneBehaviour>();
-		BeastSpawner spawner = World.Make<BeastSpawner>("Beasts" + zone.spawners.Count);
-		spawner.id = spawner.name;
-		spawner.position = point;
-		spawner.transform.rotation = Quaternion.LookRotation(-point);
-		spawner.beastPrefab = prefab;
-		zone.spawners.Add(spawner);
+		prefab.GetComponent<BattleBeastBehaviour>().aggroDistance = 6;
 		return spawner;
 	}
 
@@ -312,7 +285,7 @@ public class BattleAITests : SceneTest {
 		WastelanderSpawner first = Spawn<BattleBehaviour>(new Vector3(6, 0, 2), rifle, b => Logic<UniversalBattleLogic>(b));
 		WastelanderSpawner second = Spawn<BattleBehaviour>(new Vector3(6.5f, 0, 1.4f), rifle, b => Logic<UniversalBattleLogic>(b));
 		World.Make<BattleFormation>("BattleFormation");
-		Start(scenario => scenario.player.heroPrefab.defaultWeapon = Club());
+		Start(scenario => scenario.player.heroPrefab.defaultWeapon = World.Club());
 		BattleFormation formation = BattleFormation.Find();
 		Wastelander one = first.wastelander, two = second.wastelander;
 		List<Vector3> path = new List<Vector3>();

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.AI;
 using Xunit;
 
 public class BattleTests : SceneTest {
@@ -46,13 +45,13 @@ public class BattleTests : SceneTest {
 	List<string> log = new List<string>();
 
 	T Listener<T>(string name) where T : TimeEngineListener, new() {
-		T listener = Add<T>(new GameObject(name));
+		T listener = World.Make<T>(name);
 		timeEngine.AddListener(listener);
 		return listener;
 	}
 
 	PlayerSide BuildScene(out Enemy first, out Enemy second) {
-		timeEngine = Add<TimeEngine>(new GameObject("TimeEngine"));
+		timeEngine = World.Make<TimeEngine>("TimeEngine");
 		first = Listener<Enemy>("first");
 		first.log = log;
 		PlayerSide player = Listener<PlayerSide>("player");
@@ -128,85 +127,13 @@ public class BattleTests : SceneTest {
 		Assert.Null(player.turn);
 	}
 
-	static T Make<T>(string name) where T : Component, new() {
-		return Add<T>(new GameObject(name));
-	}
-
-	static T UnitPrefab<T>(string name) where T : Unit, new() {
-		GameObject go = Prefab.Create(name);
-		T unit = Add<T>(go);
-		Add<Movement>(go);
-		Add<NavMeshAgent>(go).speed = 4;
-		Add<Inventory>(go);
-		Add<AmmoController>(go);
-		Add<UnitView>(go);
-		Add<MiniMapPoint>(go);
-		Add<UnitSoundSystem>(go);
-		Add<EmotionSystem>(go);
-		Add<FogLogic>(go);
-		Add<Target.Messanger>(go);
-		Add<ElementInformation>(go);
-		Add<DialogView>(go);
-		return unit;
-	}
-
 	/// <summary>
-	/// A Game session scene with a map, the battle interface and the player, whose hero stands at
-	/// the origin facing +x.
+	/// A Game session scene with the battle interface and the player, whose hero stands at the
+	/// origin facing +x.
 	/// </summary>
 	static Player BuildBattleScene() {
-		Player.session = Player.Session.Game;
-		PlayerPrefsX.SetIntArray("player.0.scenario.items.map", new int[0]);
-		TimeEngine timeEngine = Make<TimeEngine>("TimeEngine");
-		Make<InteractiveElementController>("InteractiveElementController");
-		Map map = Make<Map>("Map");
-		map.transform.position = new Vector3(-10, 0, -10);
-		map.width = map.height = 20;
-		DynamicCamera dynamicCamera = Make<DynamicCamera>("Camera");
-		Make<SceneResources>("Resources");
-		Make<PlayerCursor>("Cursor");
-		HUD hud = Make<HUD>("HUD");
-		hud.aimDialog = Make<AimDialog>("Aim");
-		hud.messageView = Make<MessageView>("Message");
-		hud.actionPointsBar = Make<ActionPointsBar>("Points");
-		hud.itemBar = Make<ItemBar>("Item");
-		hud.menuButton = Make<UIButton>("Menu");
-		hud.actionButton = Make<UIButton>("Action");
-		hud.inventoryButton = Make<UIButton>("Inventory");
-
-		GameObject carObject = new GameObject("Car");
-		carObject.SetActive(false);
-		Car car = Add<Car>(carObject);
-		car.components = new List<CarComponent>();
-		GameObject scenarioObject = new GameObject("Scenario");
-		scenarioObject.SetActive(false);
-		Scenario scenario = Add<Scenario>(scenarioObject);
-		scenario.timeEngine = timeEngine;
-		scenario.miniMapController = Make<MiniMapController>("MiniMap");
-		scenario.car = car;
-		scenario.itemsPoints = new List<ItemLocationInfo>();
-		scenario.itemBoxes = new ItemBox[0];
-		scenario.spawners = new Spawner[0];
-		scenario.defaultStartPoint = new GameObject("Start").transform;
-
-		GameObject playerObject = new GameObject("Player");
-		playerObject.SetActive(false);
-		Player player = Add<Player>(playerObject);
-		PlayerController controller = Add<PlayerController>(playerObject);
-		Add<PlayerSkills>(playerObject).abilityToSkillCurve = AnimationCurve.Linear(0, 0, 1, 1);
-		Add<PlayerSoundController>(playerObject).audioSources = new[] { Add<AudioSource>(playerObject) };
-		controller.normalStage = Add<PlayerNormalStage>(playerObject);
-		PlayerBattleStage battleStage = Add<PlayerBattleStage>(playerObject);
-		controller.battleStage = battleStage;
-		battleStage.dynamicCamera = dynamicCamera;
-		battleStage.coverMarkSystem = Make<CoverMarkSystem>("CoverMarks");
-		battleStage.grenadeAimSystem = Make<GrenadeAimSystem>("GrenadeAim");
-		battleStage.rallyPointPrefab = Add<RallyPoint>(Prefab.Create("RallyPoint"));
-		battleStage.rallyPointPrefab.path = new List<Vector3>();
-		player.heroPrefab = UnitPrefab<Hero>("Hero");
-		scenario.player = player;
-		scenarioObject.SetActive(true);
-		playerObject.SetActive(true);
+		World.StartGameSession();
+		Player player = World.BuildGame();
 		EngineLoop.Step();
 		return player;
 	}
@@ -215,7 +142,7 @@ public class BattleTests : SceneTest {
 	/// A hostile wastelander (loyalty -1) holding a sure-hit club, whose battle behaviour always takes the logic.
 	/// </summary>
 	static Wastelander SpawnEnemy<T>(Vector3 point) where T : BattleBehaviourLogic, new() {
-		Wastelander prefab = UnitPrefab<Wastelander>("Bandit");
+		Wastelander prefab = World.UnitPrefab<Wastelander>("Bandit");
 		prefab.critChance = 0;
 		prefab.loyalty = -1;
 		WastelanderController controller = Add<WastelanderController>(prefab.gameObject);
@@ -226,14 +153,8 @@ public class BattleTests : SceneTest {
 		T logic = Add<T>(prefab.gameObject);
 		battle.proBattleLogic = battle.ramboBattleLogic = battle.kemperBattleLogic = battle.survivalBattleLogic = logic;
 		controller.battleBehaviour = battle;
-		Weapon club = Add<Weapon>(Prefab.Create("Club"));
-		club.range = 1.5f;
-		club.requiredPoints = 2;
-		club.damage = new Interval(10, 10);
-		club.accuracy = 1;
-		club.rangePenalty = 0;
 		Wastelander wastelander = prefab.Instantiate<Wastelander>(point, Quaternion.identity, "bandit");
-		wastelander.AddItem(club.Instantiate());
+		wastelander.AddItem(World.Club().Instantiate());
 		EngineLoop.Step();
 		return wastelander;
 	}

@@ -17,7 +17,7 @@ public class BehaviourTests : SceneTest {
 	void Play(Action<Scenario> setup = null, Player.Session session = Player.Session.Game) {
 		Player.session = session;
 		player = World.BuildGame(scenario => {
-			scenario.player.heroPrefab.defaultWeapon = World.WeaponPrefab<Weapon>("Fists", 1.5f, 2, 5);
+			scenario.player.heroPrefab.defaultWeapon = World.Fists();
 			if (setup != null) {
 				setup(scenario);
 			}
@@ -38,10 +38,7 @@ public class BehaviourTests : SceneTest {
 	}
 
 	T Spawner<T>(float x, float z) where T : Spawner, new() {
-		T spawner = Point<T>(typeof(T).Name, x, z);
-		spawner.id = typeof(T).Name;
-		zone.spawners.Add(spawner);
-		return spawner;
+		return World.Spawner<T>(zone, typeof(T).Name, x, z);
 	}
 
 	TB Spawn<TS, TB>(float x, float z, out TS spawner) where TS : WastelanderSpawner, new() where TB : WastelanderBehaviour, new() {
@@ -51,18 +48,12 @@ public class BehaviourTests : SceneTest {
 		return behaviour;
 	}
 
-	static T Point<T>(string name, float x, float z) where T : Component, new() {
-		T point = World.Make<T>(name);
-		point.transform.position = new Vector3(x, 0, z);
-		return point;
-	}
-
 	static void Key<T>(List<T> points, float x, float z) where T : KeyPoint, new() {
-		points.Add(Point<T>(typeof(T).Name, x, z));
+		points.Add(World.Point<T>(typeof(T).Name, x, z));
 	}
 
 	static Transform At(float x, float z) {
-		return Point<WanderPoint>("Point", x, z).transform;
+		return World.Point<WanderPoint>("Point", x, z).transform;
 	}
 
 	static Interval I(float value) {
@@ -86,15 +77,11 @@ public class BehaviourTests : SceneTest {
 		return Vector3.Distance(unit.position, new Vector3(x, 0, z)) < 1;
 	}
 
-	static Dialog DialogPrefab(string name) {
-		return Prefab.Create(name).AddComponent<Dialog>();
-	}
-
 	static Wastelander UnitPrefab<T>(string name, out T normal) where T : WastelanderBehaviour, new() {
-		Wastelander prefab = World.UnitPrefab<Wastelander>(name);
-		normal = prefab.gameObject.AddComponent<T>();
-		prefab.defaultWeapon = World.WeaponPrefab<Weapon>("Fists", 1.5f, 2, 5);
-		return World.WastelanderPrefab(name, normal, prefab.gameObject.AddComponent<PassiveBattleBehaviour>());
+		Wastelander prefab = World.WastelanderPrefab<T>(name);
+		normal = prefab.GetComponent<T>();
+		prefab.defaultWeapon = World.Fists();
+		return prefab;
 	}
 
 	static void AssertBattleBy(TimeEngineListener initiator) {
@@ -127,7 +114,7 @@ public class BehaviourTests : SceneTest {
 		Assert.Equal(mark.aggressiveColor, mark.color);
 		player.UpdateReputation(-3);
 		// A theft from an owned box in its sight.
-		ItemBox box = Point<ItemBox>("Box", 3, -6);
+		ItemBox box = World.Point<ItemBox>("Box", 3, -6);
 		box.owner = true;
 		box.PutItem(World.ItemPrefab<MedKit>("MedKit").Instantiate());
 		Tap(3, -5);
@@ -169,9 +156,9 @@ public class BehaviourTests : SceneTest {
 		GuardianSpawner spawner;
 		GuardianBehaviour guardian = Spawn<GuardianSpawner, GuardianBehaviour>(0, 6, out spawner);
 		guardian.secureTime = I(1);
-		guardian.warningDialog = DialogPrefab("Warning");
-		guardian.defaultDialog = DialogPrefab("Talk");
-		GuardPoint area = spawner.guardPoint = Point<GuardPoint>("Gate", 0, 10);
+		guardian.warningDialog = World.DialogPrefab("Warning");
+		guardian.defaultDialog = World.DialogPrefab("Talk");
+		GuardPoint area = spawner.guardPoint = World.Point<GuardPoint>("Gate", 0, 10);
 		area.radius = 3;
 		area.securityLevel = 5;
 		area.secureAreaId = "gate";
@@ -242,7 +229,7 @@ public class BehaviourTests : SceneTest {
 		marauder.waitTime = marauder.rotateTime = marauder.ratateAngle = I(1);
 		marauder.greedRange = I(10);
 		marauder.braveryRange = I(1.5f);
-		marauder.robberyDialog = DialogPrefab("Robbery");
+		marauder.robberyDialog = World.DialogPrefab("Robbery");
 		Key(zone.wanderPoints, 0, 12);
 		Key(zone.wanderPoints, 0, 2);
 		MedKit kit = World.ItemPrefab<MedKit>("MedKit");
@@ -271,13 +258,13 @@ public class BehaviourTests : SceneTest {
 		scavenger.scavengeTime = I(3);
 		scavenger.tradeTime = scavenger.restTime = I(1);
 		scavenger.minUnnecessaryItems = scavenger.maxUnnecessaryItems = 2;
-		scavenger.defaultDialog = DialogPrefab("Talk");
-		ScavengePoint dump = Point<ScavengePoint>("Dump", 0, 8);
+		scavenger.defaultDialog = World.DialogPrefab("Talk");
+		ScavengePoint dump = World.Point<ScavengePoint>("Dump", 0, 8);
 		dump.items = new Item[] { World.ItemPrefab<Item>("Scrap") };
 		dump.items[0].price = 5;
 		zone.scavengePoints.Add(dump);
 		Key(zone.campPoints, -4, 8);
-		TradePoint market = Point<TradePoint>("Market", 6, 8);
+		TradePoint market = World.Point<TradePoint>("Market", 6, 8);
 		zone.tradePoints.Add(market);
 		TradeSpawner traders = Spawner<TradeSpawner>(6, 9);
 		TraderBehaviour trader;
@@ -285,7 +272,7 @@ public class BehaviourTests : SceneTest {
 		traders.tradePoint = market;
 		Play(scenario => {
 			scenario.car.components.Add(World.ItemPrefab<CarComponent>("Wheel"));
-			ItemLocationInfo well = scenario.introInfo.itemLocationInfo = Point<ItemLocationInfo>("Well", 10, -10);
+			ItemLocationInfo well = scenario.introInfo.itemLocationInfo = World.Point<ItemLocationInfo>("Well", 10, -10);
 			well.box = well.gameObject.AddComponent<ItemBox>();
 			scenario.itemsPoints.Add(well);
 		});
@@ -340,7 +327,7 @@ public class BehaviourTests : SceneTest {
 		TrashmasterSpawner trashmasters = Spawner<TrashmasterSpawner>(16, 0);
 		TrashmasterBehaviour trashmaster;
 		trashmasters.wastelanderPrefab = UnitPrefab("Trashmaster", out trashmaster);
-		trashmaster.defaultDialog = DialogPrefab("Trash");
+		trashmaster.defaultDialog = World.DialogPrefab("Trash");
 		trashmaster.requireItem = World.ItemPrefab<Item>("Scrap");
 		trashmaster.requireCount = 2;
 		library.traderSets = new[] { new ItemLibrary.ItemsKit() };
@@ -362,11 +349,11 @@ public class BehaviourTests : SceneTest {
 
 	[Fact]
 	public void SaviorRestsAtItsCampAndCallsTheHeroOnDayOne() {
-		SaviorSpawner spawner = Point<SaviorSpawner>("SaviorSpawner", 4, 6);
+		SaviorSpawner spawner = World.Point<SaviorSpawner>("SaviorSpawner", 4, 6);
 		SaviorBehaviour savior;
 		spawner.saviorPrefab = UnitPrefab("Savior", out savior);
-		savior.defaultDialog = DialogPrefab("SaviorTalk");
-		spawner.campPoint = Point<CampPoint>("Camp", 0, 3);
+		savior.defaultDialog = World.DialogPrefab("SaviorTalk");
+		spawner.campPoint = World.Point<CampPoint>("Camp", 0, 3);
 		// A first death has left day one and a recall session.
 		Scenario.days = 1;
 		Play(scenario => {
@@ -405,16 +392,16 @@ public class BehaviourTests : SceneTest {
 	public void BossHoldsItsPointTalksByReputationAndAttacks() {
 		Zone final = World.Make<Zone>("Final");
 		final.show = false;
-		BossSpawner spawner = Point<BossSpawner>("BossSpawner", 0, 14);
+		BossSpawner spawner = World.Point<BossSpawner>("BossSpawner", 0, 14);
 		final.spawners.Add(spawner);
 		BossBehaviour boss;
 		spawner.bossPrefab = UnitPrefab("Boss", out boss);
 		boss.ratateAngle = boss.rotateTime = I(1);
 		BossCutSceneBehaviour cutScene = spawner.bossPrefab.gameObject.AddComponent<BossCutSceneBehaviour>();
 		spawner.bossPrefab.GetComponent<WastelanderController>().noneBehaviour = cutScene;
-		cutScene.positiveDialog = DialogPrefab("Thanks");
-		cutScene.negativeDialog = DialogPrefab("Threat");
-		spawner.securePoint = Point<KeyPoint>("Secure", 0, 10);
+		cutScene.positiveDialog = World.DialogPrefab("Thanks");
+		cutScene.negativeDialog = World.DialogPrefab("Threat");
+		spawner.securePoint = World.Point<KeyPoint>("Secure", 0, 10);
 		Play(scenario => {
 			scenario.finalZone = final;
 			scenario.bossSpawner = spawner;
@@ -442,15 +429,8 @@ public class BehaviourTests : SceneTest {
 	[Fact]
 	public void BeastWandersAndAlertsOnSight() {
 		BeastSpawner spawner = Spawner<BeastSpawner>(0, 14);
-		Beast prefab = spawner.beastPrefab = World.UnitPrefab<Beast>("Dog");
-		BeastController brain = prefab.gameObject.AddComponent<BeastController>();
-		brain.beast = prefab;
-		brain.viewpoint = prefab.transform;
-		NormalBeastBehaviour normal = prefab.gameObject.AddComponent<NormalBeastBehaviour>();
-		normal.waitTime = I(1);
-		brain.normalBehaviour = normal;
-		brain.battleBehaviour = prefab.gameObject.AddComponent<BattleBeastBehaviour>();
-		brain.noneBehaviour = prefab.gameObject.AddComponent<BeastNoneBehaviour>();
+		spawner.beastPrefab = World.BeastPrefab("Dog");
+		spawner.beastPrefab.GetComponent<NormalBeastBehaviour>().waitTime = I(1);
 		Key(zone.wanderPoints, 5, 16);
 		Key(zone.wanderPoints, -5, 16);
 		Play();

@@ -3,12 +3,8 @@ using UnityEngine;
 using Xunit;
 
 public class ItemTests : SceneTest {
-	static T MakePrefab<T>(string name) where T : Item, new() {
-		return Prefab.Create(name).AddComponent<T>();
-	}
-
 	static Weapon MakePistol() {
-		RangeWeapon pistol = MakePrefab<RangeWeapon>("Pistol");
+		RangeWeapon pistol = World.ItemPrefab<RangeWeapon>("Pistol");
 		pistol.weaponType = WeaponType.Pistol;
 		pistol.ammoType = AmmoType.Pistol;
 		pistol.range = 10f;
@@ -17,23 +13,22 @@ public class ItemTests : SceneTest {
 	}
 
 	static Ammo MakeAmmo(string name, AmmoType type, int count) {
-		Ammo ammo = MakePrefab<Ammo>(name);
+		Ammo ammo = World.ItemPrefab<Ammo>(name);
 		ammo.ammoType = type;
 		ammo.count = count;
 		return ammo;
 	}
 
 	static ItemLibrary MakeLibrary(params Item[] prefabs) {
-		new GameObject("Elements").AddComponent<InteractiveElementController>();
-		ItemLibrary library = new GameObject("ItemLibrary").AddComponent<ItemLibrary>();
+		World.Make<InteractiveElementController>("Elements");
+		ItemLibrary library = World.Make<ItemLibrary>("ItemLibrary");
 		library.items = new List<Item>(prefabs);
 		return library;
 	}
 
 	static ItemBox MakeBox(string id, Vector3 position, bool owner = false) {
-		GameObject go = new GameObject("Box " + id);
-		go.transform.position = position;
-		ItemBox box = go.AddComponent<ItemBox>();
+		ItemBox box = World.Make<ItemBox>("Box " + id);
+		box.transform.position = position;
 		box.id = id;
 		box.owner = owner;
 		return box;
@@ -52,8 +47,7 @@ public class ItemTests : SceneTest {
 	/// </summary>
 	static void Restart() {
 		PlayerPrefs.Save();
-		PlayerPrefs.path = PlayerPrefs.path;
-		EngineLoop.Reset();
+		World.Restart();
 	}
 
 	[Fact]
@@ -66,7 +60,7 @@ public class ItemTests : SceneTest {
 		Assert.True(near > far && far > 0f);
 		Assert.True(skilled > far);
 		Assert.Equal(0f, pistol.GetHitChance(Vector3.zero, new Vector3(11, 0, 0), null, 1f));
-		Obstacle wall = new GameObject("Wall").AddComponent<Obstacle>();
+		Obstacle wall = World.Make<Obstacle>("Wall");
 		Assert.True(pistol.GetHitChance(Vector3.zero, new Vector3(9, 0, 0), wall, 0.2f) < far);
 	}
 
@@ -82,10 +76,10 @@ public class ItemTests : SceneTest {
 
 	[Fact]
 	public void TakingFromAnOwnedBoxLeavesAWarningInItsZone() {
-		Zone near = new GameObject("Near").AddComponent<Zone>();
-		Zone far = new GameObject("Far").AddComponent<Zone>();
+		Zone near = World.Make<Zone>("Near");
+		Zone far = World.Make<Zone>("Far");
 		far.transform.position = new Vector3(100, 0, 0);
-		Item can = MakePrefab<Item>("Can");
+		Item can = World.ItemPrefab<Item>("Can");
 		ItemBox open = MakeBox("open", new Vector3(2, 0, 0));
 		ItemBox owned = MakeBox("owned", new Vector3(3, 0, 0), true);
 		Wastelander taker = MakeUnit(Vector3.zero);
@@ -139,11 +133,11 @@ public class ItemTests : SceneTest {
 
 	[Fact]
 	public void PriceForTradeLeavesOutQuestItems() {
-		Inventory inventory = new GameObject("Unit").AddComponent<Inventory>();
-		Item map = MakePrefab<Item>("Map");
+		Inventory inventory = World.Make<Inventory>("Unit");
+		Item map = World.ItemPrefab<Item>("Map");
 		map.price = 50;
 		map.quest = true;
-		Item can = MakePrefab<Item>("Can");
+		Item can = World.ItemPrefab<Item>("Can");
 		can.price = 5;
 		inventory.Add(map.Instantiate());
 		inventory.Add(can.Instantiate());
@@ -175,7 +169,7 @@ public class ItemTests : SceneTest {
 	public void BoxItemsAreKeptPerBoxAndReplaceTheSceneContent() {
 		Weapon pistol = MakePistol();
 		Ammo rounds = MakeAmmo("Rounds", AmmoType.Pistol, 10);
-		Item can = MakePrefab<Item>("Can");
+		Item can = World.ItemPrefab<Item>("Can");
 		MakeLibrary(pistol, rounds, can);
 		ItemBox a = MakeBox("a", Vector3.zero);
 		ItemBox b = MakeBox("b", Vector3.one);
@@ -204,17 +198,17 @@ public class ItemTests : SceneTest {
 
 	[Fact]
 	public void RecallStorageKeepsWhatWasPutInBeforeItsStartBesideTheSavedItems() {
-		Item can = MakePrefab<Item>("Can");
-		Item kit = MakePrefab<Item>("Kit");
+		Item can = World.ItemPrefab<Item>("Can");
+		Item kit = World.ItemPrefab<Item>("Kit");
 		MakeLibrary(can, kit);
-		ItemBox storage = new GameObject("Storage").AddComponent<RecallStorageBox>();
+		ItemBox storage = World.Make<RecallStorageBox>("Storage");
 		storage.id = "recall";
 		storage.PutItem(can.Instantiate());
 		storage.SaveData();
 
 		Restart();
 		MakeLibrary(can, kit);
-		storage = new GameObject("Storage").AddComponent<RecallStorageBox>();
+		storage = World.Make<RecallStorageBox>("Storage");
 		storage.id = "recall";
 		storage.PutItem(kit.Instantiate());
 		EngineLoop.Step();
@@ -225,8 +219,8 @@ public class ItemTests : SceneTest {
 
 	[Fact]
 	public void CarComponentInstalledIsKeptPerPlayer() {
-		CarComponent engine = MakePrefab<CarComponent>("Engine");
-		CarComponent wheel = MakePrefab<CarComponent>("Wheel");
+		CarComponent engine = World.ItemPrefab<CarComponent>("Engine");
+		CarComponent wheel = World.ItemPrefab<CarComponent>("Wheel");
 		engine.Instantiate().GetComponent<CarComponent>().Install();
 
 		Assert.True(engine.installed);

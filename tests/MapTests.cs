@@ -7,17 +7,10 @@ public class MapTests : SceneTest {
 	const float ROW2 = 1.7320508f;
 
 	static Map CreateMap() {
-		Map map = Add<Map>(new GameObject("Map"));
+		Map map = World.Make<Map>("Map");
 		map.width = 12;
 		map.height = 12;
 		return map;
-	}
-
-	static Obstacle CreateWall(Vector3 centre, Vector3 size) {
-		GameObject wall = new GameObject("Wall");
-		wall.transform.position = centre;
-		Add<BoxCollider>(wall).size = size;
-		return Add<Obstacle>(wall);
 	}
 
 	static Unit CreateUnit(Vector3 position) {
@@ -31,8 +24,8 @@ public class MapTests : SceneTest {
 	public void GetPathWalksAroundAWallAndFindsNoWayToAWalledOffCell() {
 		Map map = CreateMap();
 		// A wall from z -1 to 7 in the middle, and one across the whole map near its right edge.
-		Obstacle wall = CreateWall(new Vector3(5, 0, 3), new Vector3(1, 1, 8));
-		CreateWall(new Vector3(10, 0, 5), new Vector3(1, 1, 20));
+		Obstacle wall = World.Wall(new Vector3(5, 0, 3), new Vector3(1, 1, 8));
+		World.Wall(new Vector3(10, 0, 5), new Vector3(1, 1, 20));
 		Vector3 from = new Vector3(2, 0, 2 * ROW2);
 		Vector3 to = new Vector3(8, 0, 2 * ROW2);
 
@@ -92,8 +85,8 @@ public class MapTests : SceneTest {
 
 	[Fact]
 	public void ACoverShieldsFromTheObstacleSideOnly() {
-		Obstacle obstacle = CreateWall(new Vector3(0, 0, 1), new Vector3(2, 1, 0.5f));
-		ObstacleCover cover = Add<ObstacleCover>(new GameObject("Cover"));
+		Obstacle obstacle = World.Wall(new Vector3(0, 0, 1), new Vector3(2, 1, 0.5f));
+		ObstacleCover cover = World.Make<ObstacleCover>("Cover");
 		cover.obstacle = obstacle;
 		Vector3 inside = new Vector3(0.2f, 0, 0.1f);
 
@@ -108,9 +101,9 @@ public class MapTests : SceneTest {
 
 	[Fact]
 	public void ZoneAlarmsAndKeyPointsFollowPositions() {
-		Zone zone = Add<Zone>(new GameObject("Zone"));
+		Zone zone = World.Make<Zone>("Zone");
 		for (int i = 0; i < 3; i++) {
-			CampPoint camp = Add<CampPoint>(new GameObject("Camp" + i));
+			CampPoint camp = World.Make<CampPoint>("Camp" + i);
 			camp.position = new Vector3(10 * i, 0, 0);
 			zone.campPoints.Add(camp);
 		}
@@ -125,8 +118,8 @@ public class MapTests : SceneTest {
 		Assert.NotEqual(camps[0], other);
 		Assert.NotEqual(next, other);
 
-		Wastelander first = Add<Wastelander>(new GameObject("First"));
-		Wastelander second = Add<Wastelander>(new GameObject("Second"));
+		Wastelander first = World.Make<Wastelander>("First");
+		Wastelander second = World.Make<Wastelander>("Second");
 		second.position = new Vector3(4, 0, 0);
 		zone.SetAlarm(first);
 		zone.SetAlarm(second);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.AI;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -9,117 +8,28 @@ public class PlayerTests : SceneTest {
 	static readonly Vector3 START = new Vector3(1, 0, 2);
 
 	/// <summary>
-	/// A Game session scene: time engine, element controller, minimap, map, HUD and the battle
-	/// stage's systems, a Scenario with an empty saved car-part placement, and the Player with its
-	/// hero prefab, as a scene file holds them.
+	/// The game scene with the start point at START facing +x and the skills' pistol defaults.
 	/// </summary>
 	static void BuildScene() {
-		TimeEngine timeEngine = Add<TimeEngine>(new GameObject("TimeEngine"));
-		Add<InteractiveElementController>(new GameObject("InteractiveElementController"));
-		MiniMapController miniMap = Add<MiniMapController>(new GameObject("MiniMap"));
-
-		GameObject carObject = new GameObject("Car");
-		carObject.SetActive(false);
-		Car car = Add<Car>(carObject);
-		car.components = new List<CarComponent>();
-
-		Transform startPoint = new GameObject("Start").transform;
-		startPoint.position = START;
-		startPoint.rotation = Quaternion.Euler(0, 90, 0);
-
-		GameObject scenarioObject = new GameObject("Scenario");
-		scenarioObject.SetActive(false);
-		Scenario scenario = Add<Scenario>(scenarioObject);
-		scenario.timeEngine = timeEngine;
-		scenario.miniMapController = miniMap;
-		scenario.car = car;
-		scenario.itemsPoints = new List<ItemLocationInfo>();
-		scenario.defaultStartPoint = startPoint;
-		scenario.itemBoxes = new ItemBox[0];
-		scenario.spawners = new Spawner[0];
-
-		Add<Map>(new GameObject("Map"));
-		Add<PlayerCursor>(new GameObject("PlayerCursor"));
-		HUD hud = Add<HUD>(new GameObject("HUD"));
-		hud.aimDialog = Add<AimDialog>(new GameObject("AimDialog"));
-		hud.messageView = Add<MessageView>(new GameObject("MessageView"));
-		hud.actionPointsBar = Add<ActionPointsBar>(new GameObject("ActionPointsBar"));
-		hud.itemBar = Add<ItemBar>(new GameObject("ItemBar"));
-		hud.menuButton = Add<UIButton>(new GameObject("Menu"));
-		hud.actionButton = Add<UIButton>(new GameObject("Action"));
-		hud.inventoryButton = Add<UIButton>(new GameObject("Inventory"));
-
-		GameObject playerObject = new GameObject("Player");
-		playerObject.SetActive(false);
-		Player player = Add<Player>(playerObject);
-		PlayerController controller = Add<PlayerController>(playerObject);
-		PlayerSkills skills = Add<PlayerSkills>(playerObject);
-		skills.abilityToSkillCurve = AnimationCurve.Linear(0, 0, 1, 1);
-		skills.pistolDefaultValues = new float[] { 0.1f, 0.2f, 0.3f };
-		Add<PlayerSoundController>(playerObject).audioSources = new[] { Add<AudioSource>(playerObject) };
-		controller.normalStage = Add<PlayerNormalStage>(playerObject);
-		PlayerBattleStage battle = controller.battleStage = Add<PlayerBattleStage>(playerObject);
-		battle.dynamicCamera = Add<DynamicCamera>(new GameObject("Camera"));
-		battle.fogOfWar = Add<FogOfWar>(new GameObject("Fog"));
-		battle.grenadeAimSystem = Add<GrenadeAimSystem>(new GameObject("GrenadeAim"));
-		battle.coverMarkSystem = Add<CoverMarkSystem>(new GameObject("CoverMarks"));
-		battle.rallyPointPrefab = Add<RallyPoint>(Prefab.Create("RallyPoint"));
-		battle.rallyPointPrefab.path = new List<Vector3>();
-		player.heroPrefab = UnitPrefab<Hero>("Hero");
-		scenario.player = player;
-
-		scenarioObject.SetActive(true);
-		playerObject.SetActive(true);
+		World.BuildGame(scenario => {
+			scenario.defaultStartPoint.position = START;
+			scenario.defaultStartPoint.rotation = Quaternion.Euler(0, 90, 0);
+			scenario.player.GetComponent<PlayerSkills>().pistolDefaultValues = new float[] { 0.1f, 0.2f, 0.3f };
+		});
 	}
 
-	static T UnitPrefab<T>(string name) where T : Unit, new() {
-		GameObject go = Prefab.Create(name);
-		T unit = Add<T>(go);
-		Add<Movement>(go);
-		Add<NavMeshAgent>(go).speed = 4;
-		Add<Inventory>(go);
-		Add<AmmoController>(go);
-		Add<UnitView>(go);
-		Add<MiniMapPoint>(go);
-		Add<UnitSoundSystem>(go);
-		Add<EmotionSystem>(go);
-		Add<FogLogic>(go);
-		Add<Target.Messanger>(go);
-		Add<ElementInformation>(go);
-		Add<DialogView>(go);
-		return unit;
-	}
-
-	/// <summary>
-	/// Registers the scene, loads it as the host does and runs its first frame.
-	/// </summary>
 	static Player LoadScene() {
-		SceneManager.RegisterScene(SCENE, BuildScene);
-		SceneManager.LoadScene(SCENE);
-		EngineLoop.Step();
-		return Player.Find();
-	}
-
-	static void StartGameSession() {
-		Player.session = Player.Session.Game;
-		PlayerPrefsX.SetIntArray("player.0.scenario.items.map", new int[0]);
+		return World.Load(SCENE, BuildScene);
 	}
 
 	/// <summary>
 	/// A trader standing at the point, registered with the time engine in the Normal stage.
 	/// </summary>
 	static Wastelander SpawnTrader(Vector3 point, Quest quest) {
-		GameObject dialogPrefab = Prefab.Create("TraderDialog");
-		Dialog dialog = Add<Dialog>(dialogPrefab);
-
-		Wastelander prefab = UnitPrefab<Wastelander>("Trader");
-		WastelanderController controller = Add<WastelanderController>(prefab.gameObject);
-		TraderBehaviour trader = Add<TraderBehaviour>(prefab.gameObject);
-		trader.defaultDialog = dialog;
-		trader.quests = quest != null ? new List<Quest> { quest } : new List<Quest>();
-		controller.normalBehaviour = trader;
-		controller.battleBehaviour = Add<PassiveBattleBehaviour>(prefab.gameObject);
-		controller.noneBehaviour = trader;
+		Wastelander prefab = World.WastelanderPrefab<TraderBehaviour>("Trader", trader => {
+			trader.defaultDialog = World.DialogPrefab("TraderDialog");
+			trader.quests = quest != null ? new List<Quest> { quest } : new List<Quest>();
+		});
 		prefab.interactionRadius = 2;
 
 		Wastelander wastelander = prefab.Instantiate<Wastelander>(point, Quaternion.identity, "trader");
@@ -133,7 +43,7 @@ public class PlayerTests : SceneTest {
 
 	[Fact]
 	public void HeroIsSpawnedAtTheStartLocationWhenTheScenarioIsInitialized() {
-		StartGameSession();
+		World.StartGameSession();
 		Hero spawned = null;
 		SceneManager.RegisterScene(SCENE, BuildScene);
 		SceneManager.LoadScene(SCENE);
@@ -151,7 +61,7 @@ public class PlayerTests : SceneTest {
 
 	[Fact]
 	public void SkillsStartFromTheDifficultyDefaultsImproveWithUseAndAreSaved() {
-		StartGameSession();
+		World.StartGameSession();
 		PlayerPrefs.SetInt("player.0.difficulty", 2);
 		Player player = LoadScene();
 		float start = player.GetWeaponSkill(WeaponType.Pistol);
@@ -169,7 +79,7 @@ public class PlayerTests : SceneTest {
 
 	[Fact]
 	public void ReputationUpdateRaisesTheEventAndIsKeptForTheNextSession() {
-		StartGameSession();
+		World.StartGameSession();
 		Player player = LoadScene();
 		int delta = 0;
 		player.onReputationUpdated += (p, d) => delta = d;
@@ -185,7 +95,7 @@ public class PlayerTests : SceneTest {
 
 	[Fact]
 	public void TapWalksTheHero() {
-		StartGameSession();
+		World.StartGameSession();
 		Player player = LoadScene();
 		Vector3 point = new Vector3(6, 0, 2);
 
@@ -197,7 +107,7 @@ public class PlayerTests : SceneTest {
 
 	[Fact]
 	public void TapOnAWastelanderFocusesItAndASecondTapWithinItsRadiusOpensTheDialog() {
-		StartGameSession();
+		World.StartGameSession();
 		Player player = LoadScene();
 		PlayerController controller = player.controller;
 		Wastelander trader = SpawnTrader(START + new Vector3(5, 0, 0), null);
@@ -221,7 +131,7 @@ public class PlayerTests : SceneTest {
 
 	[Fact]
 	public void AttackStartsABattleWhoseStageTakesThePlayersTurnUntilItEnds() {
-		StartGameSession();
+		World.StartGameSession();
 		PlayerController controller = LoadScene().controller;
 		Wastelander trader = SpawnTrader(START + new Vector3(3, 0, 0), null);
 		TimeEngine timeEngine = TimeEngine.Find();
@@ -245,9 +155,9 @@ public class PlayerTests : SceneTest {
 
 	[Fact]
 	public void QuestTakenThroughADialogIsInitiatedAndCompletingItAddsItsReputation() {
-		StartGameSession();
+		World.StartGameSession();
 		Player player = LoadScene();
-		ReputationItemQuest quest = Add<ReputationItemQuest>(new GameObject("Quest"));
+		ReputationItemQuest quest = World.Make<ReputationItemQuest>("Quest");
 		quest.id = "water";
 		quest.reputation = 4;
 		Wastelander trader = SpawnTrader(START + Vector3.right, quest);
@@ -269,7 +179,7 @@ public class PlayerTests : SceneTest {
 
 	[Fact]
 	public void RespawnReloadsTheScene() {
-		StartGameSession();
+		World.StartGameSession();
 		Player player = LoadScene();
 		Hero hero = player.hero;
 
@@ -284,7 +194,7 @@ public class PlayerTests : SceneTest {
 
 	[Fact]
 	public void SavedHeroPoseIsWhereTheHeroStartsTheNextSession() {
-		StartGameSession();
+		World.StartGameSession();
 		Player player = LoadScene();
 		Vector3 point = new Vector3(-3, 0, 7);
 		player.hero.position = point;
@@ -299,7 +209,7 @@ public class PlayerTests : SceneTest {
 
 	[Fact]
 	public void ExploredPlacesAreVisibleOnTheMiniMapAndKept() {
-		StartGameSession();
+		World.StartGameSession();
 		Player player = LoadScene();
 		MiniMapController miniMap = MiniMapController.Find();
 		int updates = 0;

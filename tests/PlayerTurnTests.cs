@@ -34,8 +34,7 @@ public class PlayerTurnTests : SceneTest {
 	/// battle started by the hero's attack; the player's first turn has begun.
 	/// </summary>
 	void Battle(Vector3 foeAt, int points = 8, int rounds = 10, System.Action scene = null) {
-		Player.session = Player.Session.Game;
-		PlayerPrefsX.SetIntArray("player.0.scenario.items.map", new int[0]);
+		World.StartGameSession();
 		player = World.BuildGame(scenario => {
 			scenario.player.actionPoints = points;
 			if (scene != null) scene();
@@ -270,12 +269,9 @@ public class PlayerTurnTests : SceneTest {
 	public void CoverAtTheTappedPointIsMarkedAndTheHeroIsInCoverAfterWalkingThere() {
 		ObstacleCover cover = null;
 		Battle(new Vector3(0, 0, 8), 8, 10, () => {
-			GameObject wall = new GameObject("Wall");
-			wall.transform.position = new Vector3(0, 0, 3.6f);
-			wall.AddComponent<BoxCollider>().size = new Vector3(2, 1, 0.5f);
-			cover = World.Make<ObstacleCover>("Cover");
-			cover.obstacle = wall.AddComponent<Obstacle>();
-			cover.transform.position = new Vector3(0, 0, 2.5f);
+			Obstacle wall = World.Wall(new Vector3(0, 0, 3.6f), new Vector3(2, 1, 0.5f));
+			cover = World.Point<ObstacleCover>("Cover", 0, 2.5f);
+			cover.obstacle = wall;
 		});
 		Assert.False(hero.inCover);
 

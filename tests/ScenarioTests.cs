@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class ScenarioTests : SceneTest {
@@ -28,8 +27,8 @@ public class ScenarioTests : SceneTest {
 			s.car.components = parts;
 			s.car.audioSource = s.car.gameObject.AddComponent<AudioSource>();
 			s.car.closeSound = AudioClip.Create("close", 100, 1, 100, false);
-			s.introInfo.itemLocationInfo = ItemPoint("P0", 0, 3);
-			s.itemsPoints = new List<ItemLocationInfo> { s.introInfo.itemLocationInfo, ItemPoint("P1", -8, 6), ItemPoint("P2", 6, -8), ItemPoint("P3", 8, 8), ItemPoint("P4", -8, -8) };
+			s.introInfo.itemLocationInfo = World.ItemPoint("P0", 0, 3);
+			s.itemsPoints = new List<ItemLocationInfo> { s.introInfo.itemLocationInfo, World.ItemPoint("P1", -8, 6), World.ItemPoint("P2", 6, -8), World.ItemPoint("P3", 8, 8), World.ItemPoint("P4", -8, -8) };
 			s.recallStorage = World.Make<RecallStorageBox>("RecallStorage");
 			s.recallStorage.id = "recall";
 			s.itemBoxes = new ItemBox[] { s.recallStorage };
@@ -39,7 +38,7 @@ public class ScenarioTests : SceneTest {
 			s.startKits[1].items = new[] { items[0], items[1] };
 			s.saviorSpawner = World.Make<SaviorSpawner>("SaviorSpawner");
 			s.saviorSpawner.id = "savior";
-			s.saviorSpawner.saviorPrefab = Wastelander<SaviorBehaviour>("Savior");
+			s.saviorSpawner.saviorPrefab = World.WastelanderPrefab<SaviorBehaviour>("Savior");
 
 			s.finalZone = World.Make<Zone>("FinalZone");
 			s.finalZone.show = false;
@@ -48,42 +47,17 @@ public class ScenarioTests : SceneTest {
 			s.bossSpawner.position = new Vector3(0, 0, -10);
 			s.bossSpawner.securePoint = World.Make<WanderPoint>("Secure");
 			s.bossSpawner.securePoint.position = new Vector3(0, 0, -12);
-			s.bossSpawner.bossPrefab = Wastelander<BossBehaviour>("Boss");
-			BossBehaviour boss = s.bossSpawner.bossPrefab.GetComponent<BossBehaviour>();
-			boss.rotateTime = boss.ratateAngle = new Interval(1, 2);
+			s.bossSpawner.bossPrefab = World.WastelanderPrefab<BossBehaviour>("Boss", boss => boss.rotateTime = boss.ratateAngle = new Interval(1, 2));
 			s.finalZone.spawners.Add(s.bossSpawner);
 		});
 	}
 
-	static ItemLocationInfo ItemPoint(string name, float x, float z) {
-		ItemLocationInfo point = World.Make<ItemLocationInfo>(name);
-		point.position = new Vector3(x, 0, z);
-		point.box = point.gameObject.AddComponent<ItemBox>();
-		point.box.id = name;
-		return point;
-	}
-
-	static Wastelander Wastelander<T>(string name) where T : WastelanderBehaviour, new() {
-		Wastelander prefab = World.UnitPrefab<Wastelander>(name);
-		return World.WastelanderPrefab(name, prefab.gameObject.AddComponent<T>(), prefab.gameObject.AddComponent<PassiveBattleBehaviour>());
-	}
-
-	/// <summary>
-	/// The host loads the scene and runs its first frame.
-	/// </summary>
 	static Player Load() {
-		SceneManager.RegisterScene(SCENE, BuildScene);
-		SceneManager.LoadScene(SCENE);
-		EngineLoop.Step();
-		return Player.Find();
+		return World.Load(SCENE, BuildScene);
 	}
 
-	/// <summary>
-	/// The next run of the game: the engine starts empty and the prefs are read from the file.
-	/// </summary>
 	static Player NextProcess() {
-		EngineLoop.Reset();
-		PlayerPrefs.path = PlayerPrefs.path;
+		World.Restart();
 		return Load();
 	}
 
@@ -279,8 +253,8 @@ public class ScenarioTests : SceneTest {
 		scenario.sideQuests = new List<Quest> { SideQuest<ItemQuest>("water"), guns };
 		bool completedFirst = true;
 		player.onReputationUpdated += (p, delta) => completedFirst = guns.completed;
-		Wastelander prefab = Wastelander<StrangerBehaviour>("Stranger");
-		prefab.GetComponent<StrangerBehaviour>().defaultDialog = Prefab.Create("Talk").AddComponent<Dialog>();
+		Wastelander prefab = World.WastelanderPrefab<StrangerBehaviour>("Stranger");
+		prefab.GetComponent<StrangerBehaviour>().defaultDialog = World.DialogPrefab("Talk");
 		Zone zone = World.Make<Zone>("Zone");
 		List<Quest> handed = new List<Quest>();
 		for (int i = 0; i < 3; i++) {
@@ -308,7 +282,7 @@ public class ScenarioTests : SceneTest {
 	static T SideQuest<T>(string id) where T : Quest, new() {
 		T quest = World.Make<T>(id);
 		quest.id = id;
-		quest.dialog = Prefab.Create(id + "Talk").AddComponent<Dialog>();
+		quest.dialog = World.DialogPrefab(id + "Talk");
 		quest.dialog.quest = quest;
 		return quest;
 	}

@@ -40,7 +40,7 @@ public class SoundTests : SceneTest {
 	public void BackgroundMusicFollowsTheGameStagesAndSurvivesASceneLoad() {
 		var manager = MakeBackground();
 		var source = manager.audioSource;
-		var timeEngine = new GameObject("TimeEngine").AddComponent<TimeEngine>();
+		var timeEngine = World.Make<TimeEngine>("TimeEngine");
 		MakePlayer();
 		EngineLoop.Run(1);
 		Assert.Equal("track1", source.clip.name);
@@ -62,7 +62,7 @@ public class SoundTests : SceneTest {
 		Assert.True(source.isPlaying && source.clip.name == "menu");
 		Assert.Equal(manager.menuVolume, source.volume, 2);
 
-		var sounds = new GameObject("Sounds").AddComponent<SoundManager>();
+		var sounds = World.Make<SoundManager>("Sounds");
 		SceneManager.RegisterScene("Next", () => new GameObject("Ground"));
 		SceneManager.LoadScene("Next");
 		Assert.False(timeEngine);
@@ -141,9 +141,9 @@ public class SoundTests : SceneTest {
 		var go = new GameObject("UISounds");
 		var sounds = go.AddComponent<UISoundManager>();
 		sounds.audioSources = Sources(go, 2);
-		var button = new GameObject("Button").AddComponent<UIButton>();
-		var tab = new GameObject("Tab").AddComponent<UITabButton>();
-		var screen = new GameObject("Screen").AddComponent<UIScreen>();
+		var button = World.Make<UIButton>("Button");
+		var tab = World.Make<UITabButton>("Tab");
+		var screen = World.Make<UIScreen>("Screen");
 		sounds.buttonsSounds = new[] { new UISoundManager.ButtonSound { focusSound = Clip("focus", 1), clickSound = Clip("click", 1), buttons = new[] { button } } };
 		sounds.tabsSounds = new[] { new UISoundManager.TapSound { clickSound = Clip("tab", 1), tabs = new[] { tab } } };
 		sounds.dialogsSounds = new[] { new UISoundManager.DialogSound { openSound = Clip("open", 1), closeSound = Clip("close", 1), screens = new[] { screen } } };

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class SpawnTests : SceneTest {
@@ -22,31 +21,27 @@ public class SpawnTests : SceneTest {
 		wheel.quest = map.quest = true;
 		ItemLibrary library = World.Make<ItemLibrary>("ItemLibrary");
 		library.items = new List<Item> { knife, medKit, rope, map, wheel };
-		library.startingKits = new[] { Kit(), Kit(knife), Kit(knife, medKit) };
-		library.traderSets = new[] { Kit(rope), Kit(rope, medKit) };
+		library.startingKits = new[] { World.Kit(), World.Kit(knife), World.Kit(knife, medKit) };
+		library.traderSets = new[] { World.Kit(rope), World.Kit(rope, medKit) };
 		World.BuildGame(s => {
 			s.car.id = "car";
 			s.car.components = new List<CarComponent> { wheel };
-			ItemLocationInfo point = Place<ItemLocationInfo>("Point", -15, -15);
+			ItemLocationInfo point = World.Point<ItemLocationInfo>("Point", -15, -15);
 			point.box = point.gameObject.AddComponent<ItemBox>();
 			s.introInfo.itemLocationInfo = point;
 			s.itemsPoints.Add(point);
 			s.recallStorage = World.Make<RecallStorageBox>("RecallStorage");
 			s.recallStorage.id = "recall";
 			s.recallStartPoint = s.defaultStartPoint;
-			s.saviorSpawner = Place<SaviorSpawner>("savior", -5, 5);
+			s.saviorSpawner = World.Point<SaviorSpawner>("savior", -5, 5);
 			s.saviorSpawner.id = "savior";
-			s.saviorSpawner.saviorPrefab = Prefab<SaviorBehaviour>("Savior");
-			s.saviorSpawner.campPoint = Place<CampPoint>("Camp", -10, 10);
+			s.saviorSpawner.saviorPrefab = World.WastelanderPrefab<SaviorBehaviour>("Savior");
+			s.saviorSpawner.campPoint = World.Point<CampPoint>("Camp", -10, 10);
 			s.saviorSpawner.recallPoint = s.recallStartPoint;
 			Zone zone = World.Make<Zone>("Zone");
 			spawners(s, zone);
 			s.spawners = zone.spawners.ToArray();
 		});
-	}
-
-	static ItemLibrary.ItemsKit Kit(params Item[] items) {
-		return new ItemLibrary.ItemsKit { items = items };
 	}
 
 	static Transform Spot(string name, float x, float z) {
@@ -55,43 +50,21 @@ public class SpawnTests : SceneTest {
 		return spot;
 	}
 
-	static T Place<T>(string name, float x, float z) where T : Component, new() {
-		return Spot(name, x, z).gameObject.AddComponent<T>();
-	}
-
-	static T Spawner<T>(Zone zone, string id, float x, float z) where T : Spawner, new() {
-		T spawner = Place<T>(id, x, z);
-		spawner.id = id;
-		zone.spawners.Add(spawner);
-		return spawner;
-	}
-
 	static T Route<T>(string name, float x, float z) where T : PatrolPoint, new() {
 		T route = World.Make<T>(name);
 		route.points = new[] { Spot(name + "0", x, z) };
 		return route;
 	}
 
-	static Wastelander Prefab<T>(string name, Action<T> data = null) where T : WastelanderBehaviour, new() {
-		Wastelander prefab = World.UnitPrefab<Wastelander>(name);
-		T behaviour = prefab.gameObject.AddComponent<T>();
-		if (data != null) {
-			data(behaviour);
-		}
-		return World.WastelanderPrefab(name, behaviour, prefab.gameObject.AddComponent<PassiveBattleBehaviour>());
-	}
-
 	/// <summary>
 	/// The host loads the scene and runs its first frame; a new player's intro ends at once.
 	/// </summary>
 	static Player Load(Action<Scenario, Zone> spawners) {
-		SceneManager.RegisterScene("spawn", () => BuildScene(spawners));
-		SceneManager.LoadScene("spawn");
-		EngineLoop.Step();
+		Player player = World.Load("spawn", () => BuildScene(spawners));
 		if (Player.session == Player.Session.Intro) {
 			Scenario.Find().IntroCompleted();
 		}
-		return Player.Find();
+		return player;
 	}
 
 	/// <summary>
@@ -99,9 +72,7 @@ public class SpawnTests : SceneTest {
 	/// </summary>
 	static Player NextProcess(Action<Scenario, Zone> spawners) {
 		Scenario.Find().Quit();
-		string path = PlayerPrefs.path;
-		EngineLoop.Reset();
-		PlayerPrefs.path = path;
+		World.Restart();
 		return Load(spawners);
 	}
 
@@ -125,8 +96,8 @@ public class SpawnTests : SceneTest {
 	[Fact]
 	public void WastelanderSpawnsInTheRingIsSavedAndAKillIsPermanent() {
 		Action<Scenario, Zone> scene = (s, zone) => {
-			WastelanderSpawner spawner = Spawner<WastelanderSpawner>(zone, "w", 30, 0);
-			spawner.wastelanderPrefab = Prefab<NoneBehaviour>("Wastelander");
+			WastelanderSpawner spawner = World.Spawner<WastelanderSpawner>(zone, "w", 30, 0);
+			spawner.wastelanderPrefab = World.WastelanderPrefab<NoneBehaviour>("Wastelander");
 			spawner.level = 2;
 		};
 		Player player = Load(scene);
@@ -156,17 +127,17 @@ public class SpawnTests : SceneTest {
 	[Fact]
 	public void BanditGuardianHermitWalkTheirPointsTheMapIsGivenOnceAndAnAutoRespawnComesBackAfterItsDelay() {
 		Action<Scenario, Zone> scene = (s, zone) => {
-			BanditSpawner bandit = Spawner<BanditSpawner>(zone, "bandit", 15, 0);
-			bandit.wastelanderPrefab = Prefab<BanditBehaviour>("Bandit", b => b.waitTime = b.ratateAngle = b.rotateTime = new Interval(1, 2));
+			BanditSpawner bandit = World.Spawner<BanditSpawner>(zone, "bandit", 15, 0);
+			bandit.wastelanderPrefab = World.WastelanderPrefab<BanditBehaviour>("Bandit", b => b.waitTime = b.ratateAngle = b.rotateTime = new Interval(1, 2));
 			bandit.patrolPoint = Route<PatrolPoint>("Patrol", 16, 4);
 			bandit.autoRespawn = true;
 			bandit.spawnDelay = 4;
 			bandit.level = 1;
-			GuardianSpawner guardian = Spawner<GuardianSpawner>(zone, "guardian", 0, 16);
-			guardian.wastelanderPrefab = Prefab<GuardianBehaviour>("Guardian", b => b.secureTime = new Interval(1, 2));
+			GuardianSpawner guardian = World.Spawner<GuardianSpawner>(zone, "guardian", 0, 16);
+			guardian.wastelanderPrefab = World.WastelanderPrefab<GuardianBehaviour>("Guardian", b => b.secureTime = new Interval(1, 2));
 			guardian.guardPoint = Route<GuardPoint>("Guard", 3, 17);
-			HermitSpawner hermit = Spawner<HermitSpawner>(zone, "hermit", -15, 0);
-			hermit.wastelanderPrefab = Prefab<HermitBehaviour>("Hermit", b => b.waitTime = b.ratateAngle = b.rotateTime = new Interval(1, 2));
+			HermitSpawner hermit = World.Spawner<HermitSpawner>(zone, "hermit", -15, 0);
+			hermit.wastelanderPrefab = World.WastelanderPrefab<HermitBehaviour>("Hermit", b => b.waitTime = b.ratateAngle = b.rotateTime = new Interval(1, 2));
 			hermit.patrolPoint = Route<PatrolPoint>("Path", -16, -4);
 			GameObject helper = new GameObject("QuestHelper");
 			helper.SetActive(false);
@@ -198,8 +169,8 @@ public class SpawnTests : SceneTest {
 	public void HunterSpawnsAtARandomPointComesBackAfterItsCooldownAndIsForgottenWhenTheHeroDies() {
 		Vector3[] points = { new Vector3(15, 0, 0), new Vector3(-15, 0, 0), new Vector3(0, 0, -15) };
 		Action<Scenario, Zone> scene = (s, zone) => {
-			HunterSpawner hunter = Spawner<HunterSpawner>(zone, "hunter", 0, 0);
-			hunter.wastelanderPrefab = Prefab<NoneBehaviour>("Hunter");
+			HunterSpawner hunter = World.Spawner<HunterSpawner>(zone, "hunter", 0, 0);
+			hunter.wastelanderPrefab = World.WastelanderPrefab<NoneBehaviour>("Hunter");
 			hunter.spawnPoints = points.Select(p => Spot("Spot", p.x, p.z)).ToArray();
 			hunter.respawnCooldown = 4;
 		};
@@ -226,7 +197,7 @@ public class SpawnTests : SceneTest {
 	[Fact]
 	public void BeastSpawnsInTheRingKeepsItsPoseAndComesBackAfterItsDelay() {
 		Action<Scenario, Zone> scene = (s, zone) => {
-			BeastSpawner spawner = Spawner<BeastSpawner>(zone, "beast", 30, 0);
+			BeastSpawner spawner = World.Spawner<BeastSpawner>(zone, "beast", 30, 0);
 			spawner.respawnDelay = 4;
 			Beast prefab = spawner.beastPrefab = World.UnitPrefab<Beast>("Dog");
 			BeastController controller = prefab.gameObject.AddComponent<BeastController>();
@@ -259,20 +230,20 @@ public class SpawnTests : SceneTest {
 	[Fact]
 	public void SaviorTraderTrashmasterWitnessAndBossSpawnWithTheirPointsAndGoods() {
 		Action<Scenario, Zone> scene = (s, zone) => {
-			TradeSpawner trade = Spawner<TradeSpawner>(zone, "trader", 5, -5);
-			trade.wastelanderPrefab = Prefab<TraderBehaviour>("Trader");
-			trade.tradePoint = Place<TradePoint>("Trade", 5, -5);
-			TrashmasterSpawner trash = Spawner<TrashmasterSpawner>(zone, "trash", -5, -5);
-			trash.wastelanderPrefab = Prefab<TrashmasterBehaviour>("Trashmaster");
+			TradeSpawner trade = World.Spawner<TradeSpawner>(zone, "trader", 5, -5);
+			trade.wastelanderPrefab = World.WastelanderPrefab<TraderBehaviour>("Trader");
+			trade.tradePoint = World.Point<TradePoint>("Trade", 5, -5);
+			TrashmasterSpawner trash = World.Spawner<TrashmasterSpawner>(zone, "trash", -5, -5);
+			trash.wastelanderPrefab = World.WastelanderPrefab<TrashmasterBehaviour>("Trashmaster");
 			trash.level = 1;
-			WitnessSpawner witness = Spawner<WitnessSpawner>(zone, "witness", 3, 3);
-			witness.witnessPrefab = Prefab<RunBehaviour>("Witness");
+			WitnessSpawner witness = World.Spawner<WitnessSpawner>(zone, "witness", 3, 3);
+			witness.witnessPrefab = World.WastelanderPrefab<RunBehaviour>("Witness");
 			witness.escapePoint = Spot("Escape", 8, 8);
 			s.finalZone = World.Make<Zone>("FinalZone");
 			s.finalZone.show = false;
-			s.bossSpawner = Spawner<BossSpawner>(s.finalZone, "boss", 0, -10);
-			s.bossSpawner.bossPrefab = Prefab<BossBehaviour>("Boss", b => b.ratateAngle = b.rotateTime = new Interval(1, 2));
-			s.bossSpawner.securePoint = Place<WanderPoint>("Secure", 0, -14);
+			s.bossSpawner = World.Spawner<BossSpawner>(s.finalZone, "boss", 0, -10);
+			s.bossSpawner.bossPrefab = World.WastelanderPrefab<BossBehaviour>("Boss", b => b.ratateAngle = b.rotateTime = new Interval(1, 2));
+			s.bossSpawner.securePoint = World.Point<WanderPoint>("Secure", 0, -14);
 			s.bossSpawner.level = 2;
 		};
 		Player.session = Player.Session.Recall;

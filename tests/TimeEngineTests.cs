@@ -1,40 +1,8 @@
 using UnityEngine;
-using UnityEngine.AI;
 using Xunit;
 
 public class TimeEngineTests : SceneTest {
 	TimeEngine timeEngine;
-
-	static GameObject UnitObject<T>(string name) where T : Unit, new() {
-		GameObject go = Prefab.Create(name);
-		Add<T>(go);
-		Add<Movement>(go);
-		Add<NavMeshAgent>(go).speed = 4;
-		Add<Inventory>(go);
-		Add<AmmoController>(go);
-		Add<UnitView>(go);
-		Add<MiniMapPoint>(go);
-		Add<UnitSoundSystem>(go);
-		Add<EmotionSystem>(go);
-		Add<FogLogic>(go);
-		Add<Target.Messanger>(go);
-		Add<ElementInformation>(go);
-		return go;
-	}
-
-	/// <summary>
-	/// A wastelander prefab whose controller holds the given normal behaviour, a passive battle
-	/// behaviour and a none behaviour.
-	/// </summary>
-	static Wastelander WastelanderPrefab<T>(string name) where T : WastelanderBehaviour, new() {
-		GameObject go = UnitObject<Wastelander>(name);
-		WastelanderController controller = Add<WastelanderController>(go);
-		controller.viewpoint = go.transform;
-		controller.normalBehaviour = Add<T>(go);
-		controller.battleBehaviour = Add<PassiveBattleBehaviour>(go);
-		controller.noneBehaviour = Add<NoneBehaviour>(go);
-		return go.GetComponent<Wastelander>();
-	}
 
 	Wastelander Spawn(Wastelander prefab, Vector3 point) {
 		Wastelander wastelander = prefab.Instantiate<Wastelander>(point, Quaternion.identity, prefab.name);
@@ -43,8 +11,8 @@ public class TimeEngineTests : SceneTest {
 	}
 
 	void BuildScene() {
-		timeEngine = Add<TimeEngine>(new GameObject("TimeEngine"));
-		Add<InteractiveElementController>(new GameObject("InteractiveElementController"));
+		timeEngine = World.Make<TimeEngine>("TimeEngine");
+		World.Make<InteractiveElementController>("InteractiveElementController");
 	}
 
 	static void Walk(Unit unit, Vector3 point) {
@@ -62,8 +30,8 @@ public class TimeEngineTests : SceneTest {
 	[Fact]
 	public void StageGivesItsBehaviourAndReleasesTheOld() {
 		BuildScene();
-		Wastelander wastelander = Spawn(WastelanderPrefab<ScoutBehaviour>("scout"), Vector3.zero);
-		GameObject beastObject = UnitObject<Beast>("beast");
+		Wastelander wastelander = Spawn(World.WastelanderPrefab<ScoutBehaviour>("scout"), Vector3.zero);
+		GameObject beastObject = World.UnitPrefab<Beast>("beast").gameObject;
 		BeastController beastController = Add<BeastController>(beastObject);
 		beastController.beast = beastObject.GetComponent<Beast>();
 		beastController.viewpoint = beastObject.transform;
@@ -102,8 +70,8 @@ public class TimeEngineTests : SceneTest {
 	public void PauseAndSleepReachTheBehaviours() {
 		BuildScene();
 		timeEngine.SetStage(TimeEngine.Stage.Normal);
-		Wastelander scout = Spawn(WastelanderPrefab<ScoutBehaviour>("scout"), Vector3.zero);
-		Wastelander runnerPrefab = WastelanderPrefab<RunBehaviour>("runner");
+		Wastelander scout = Spawn(World.WastelanderPrefab<ScoutBehaviour>("scout"), Vector3.zero);
+		Wastelander runnerPrefab = World.WastelanderPrefab<RunBehaviour>("runner");
 		((RunBehaviour)runnerPrefab.GetComponent<WastelanderController>().normalBehaviour).escapePoint = new Vector3(20, 0, 0);
 		Wastelander runner = Spawn(runnerPrefab, Vector3.back);
 		Walk(scout, new Vector3(0, 0, 30));
@@ -128,12 +96,12 @@ public class TimeEngineTests : SceneTest {
 	public void ControllerRegisteredLaterStartsInTheCurrentStage() {
 		BuildScene();
 		timeEngine.SetStage(TimeEngine.Stage.Battle);
-		Wastelander fighter = Spawn(WastelanderPrefab<ScoutBehaviour>("fighter"), Vector3.zero);
+		Wastelander fighter = Spawn(World.WastelanderPrefab<ScoutBehaviour>("fighter"), Vector3.zero);
 		Assert.Same(fighter.controller.battleBehaviour, fighter.controller.activeBehaviour);
 		Assert.True(fighter.inCover);
 
 		timeEngine.SetStage(TimeEngine.Stage.CutScene);
-		Wastelander watcher = Spawn(WastelanderPrefab<ScoutBehaviour>("watcher"), Vector3.right);
+		Wastelander watcher = Spawn(World.WastelanderPrefab<ScoutBehaviour>("watcher"), Vector3.right);
 		Assert.Same(watcher.controller.noneBehaviour, watcher.controller.activeBehaviour);
 	}
 }

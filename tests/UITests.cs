@@ -3,12 +3,6 @@ using UnityEngine;
 using Xunit;
 
 public class UITests : SceneTest {
-	static T Make<T>(string name, Component parent = null) where T : Component, new() {
-		var go = new GameObject(name);
-		if (parent != null) go.transform.parent = parent.transform;
-		return go.AddComponent<T>();
-	}
-
 	class LoggedScreen : UIController {
 		public List<string> log = new List<string>();
 		public override void ViewWillAppear() { log.Add("willAppear " + show); }
@@ -18,15 +12,15 @@ public class UITests : SceneTest {
 	}
 
 	LoggedScreen MakeScreen(string name) {
-		var screen = Make<LoggedScreen>(name);
-		screen.view = Make<UIElement>(name + "View", screen);
+		var screen = World.Make<LoggedScreen>(name);
+		screen.view = World.Make<UIElement>(name + "View", screen);
 		screen.view.show = false;
 		return screen;
 	}
 
 	[Fact]
 	public void NavigationPushHidesThePreviousAndPopRevealsIt() {
-		var nav = Make<UINavigationController>("Nav");
+		var nav = World.Make<UINavigationController>("Nav");
 		LoggedScreen a = MakeScreen("A"), b = MakeScreen("B");
 		nav.Push(a);
 		nav.Push(b);
@@ -44,10 +38,10 @@ public class UITests : SceneTest {
 
 	[Fact]
 	public void ContainerPassesShowToItsChildren() {
-		var container = Make<UIContainer>("Panel");
-		var first = Make<UIElement>("First", container);
-		var second = Make<UIIndicator>("Second", container);
-		second.states = new List<UIElement> { Make<UIElement>("Slot", second) };
+		var container = World.Make<UIContainer>("Panel");
+		var first = World.Make<UIElement>("First", container);
+		var second = World.Make<UIIndicator>("Second", container);
+		second.states = new List<UIElement> { World.Make<UIElement>("Slot", second) };
 		container.show = false;
 		Assert.False(first.show || second.show || second.states[0].show);
 		container.show = true;
@@ -56,9 +50,9 @@ public class UITests : SceneTest {
 
 	[Fact]
 	public void IndicatorShowsOnlyItsCurrentState() {
-		var indicator = Make<UIIndicator>("Indicator");
+		var indicator = World.Make<UIIndicator>("Indicator");
 		indicator.states = new List<UIElement>();
-		for (int i = 0; i < 3; i++) indicator.states.Add(Make<UIElement>("State" + i, indicator));
+		for (int i = 0; i < 3; i++) indicator.states.Add(World.Make<UIElement>("State" + i, indicator));
 		indicator.SetState(1);
 		Assert.Equal(new[] { false, true, false }, indicator.states.ConvertAll(s => s.show));
 		indicator.show = false;
@@ -70,9 +64,9 @@ public class UITests : SceneTest {
 
 	[Fact]
 	public void DefaultButtonViewShowsTheSlotOfTheButtonState() {
-		var button = Make<UIButton>("Button");
+		var button = World.Make<UIButton>("Button");
 		var view = button.gameObject.AddComponent<UIDefaultButtonView>();
-		for (int i = 0; i < 4; i++) view.states[i] = Make<UIElement>("Slot" + i, button);
+		for (int i = 0; i < 4; i++) view.states[i] = World.Make<UIElement>("Slot" + i, button);
 		button.view = view;
 		int clicks = 0, focuses = 0;
 		bool pressedWhileClicked = false;
@@ -111,7 +105,7 @@ public class UITests : SceneTest {
 	[Fact]
 	public void SpriteAnimationPlaysScaleAndColourThenResets() {
 		var sprite = Sprite.Create(null);
-		var animation = Make<SpriteAnimation>("Animation");
+		var animation = World.Make<SpriteAnimation>("Animation");
 		animation.scaleCurve = AnimationCurve.Linear(0, 2, 1, 1);
 		animation.alphaCurve = AnimationCurve.Linear(0, 0, 1, 1);
 		animation.animationTime = 1;
@@ -129,9 +123,9 @@ public class UITests : SceneTest {
 
 	[Fact]
 	public void PoolReusesObjectsByNameAfterTheBufferPreCreatesThem() {
-		Make<SceneResources>("Resources");
+		World.Make<SceneResources>("Resources");
 		var prefab = Prefab.Create("Mark");
-		var buffer = Make<BufferingElements>("Buffer");
+		var buffer = World.Make<BufferingElements>("Buffer");
 		buffer.elements = new[] { prefab };
 		buffer.count = 3;
 		EngineLoop.Step(1);
@@ -147,7 +141,7 @@ public class UITests : SceneTest {
 
 	[Fact]
 	public void SpawnSpotPlacesACopyUnderItWithARandomYaw() {
-		var spot = Make<SpawnSpot>("Spot");
+		var spot = World.Make<SpawnSpot>("Spot");
 		spot.transform.position = new Vector3(1, 0, 2);
 		spot.randomRotate = true;
 		spot.randomAngle = new Vector3(0, 180, 0);
@@ -161,8 +155,8 @@ public class UITests : SceneTest {
 	}
 
 	PlayerCursor MakeCursor() {
-		Make<SceneResources>("Resources");
-		var cursor = Make<PlayerCursor>("Cursor");
+		World.Make<SceneResources>("Resources");
+		var cursor = World.Make<PlayerCursor>("Cursor");
 		var animation = cursor.gameObject.AddComponent<SpriteAnimation>();
 		animation.scaleCurve = AnimationCurve.Linear(0, 0, 1, 1);
 		animation.alphaCurve = AnimationCurve.Linear(0, 1, 1, 0);
@@ -189,8 +183,8 @@ public class UITests : SceneTest {
 	[Fact]
 	public void CursorSelectsATargetShowsFailsAndReleasesAll() {
 		var cursor = MakeCursor();
-		Make<InteractiveElementController>("Elements");
-		var target = Make<Target>("Bandit");
+		World.Make<InteractiveElementController>("Elements");
+		var target = World.Make<Target>("Bandit");
 		target.transform.position = new Vector3(3, 0, 3);
 		cursor.SelectTarget(target, Vector3.up, new Vector3(2, 1, 0), "Bandit", 7, 2, new List<Vector3> { Vector3.one }, 1);
 		Assert.True(cursor.selection.visible && cursor.selection.position == new Vector3(3, 1, 3));
@@ -207,12 +201,12 @@ public class UITests : SceneTest {
 
 	[Fact]
 	public void ActionPointsBarShowsSpentAndPlannedPoints() {
-		var bar = Make<ActionPointsBar>("Bar");
+		var bar = World.Make<ActionPointsBar>("Bar");
 		bar.elements = new UIIndicator[6];
 		for (int i = 0; i < 6; i++) {
-			bar.elements[i] = Make<UIIndicator>("Point" + i, bar);
+			bar.elements[i] = World.Make<UIIndicator>("Point" + i, bar);
 			bar.elements[i].states = new List<UIElement>();
-			for (int s = 0; s < 4; s++) bar.elements[i].states.Add(Make<UIElement>("State" + s, bar.elements[i]));
+			for (int s = 0; s < 4; s++) bar.elements[i].states.Add(World.Make<UIElement>("State" + s, bar.elements[i]));
 		}
 		System.Func<int[]> states = () => System.Array.ConvertAll(bar.elements, e => e.states.FindIndex(s => s.show));
 		bar.SetActiveElements(4);
@@ -229,7 +223,7 @@ public class UITests : SceneTest {
 
 	[Fact]
 	public void DialogViewKeepsTheLineForItsTimeUnlessOutranked() {
-		var view = Make<DialogView>("Hero");
+		var view = World.Make<DialogView>("Hero");
 		view.Show("first", 1, 1);
 		view.Show("lower", 1, 0);
 		Assert.Equal("first", view.text);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.AI;
 using Xunit;
 
 public class UnitTests : SceneTest {
@@ -22,29 +21,17 @@ public class UnitTests : SceneTest {
 	}
 
 	public UnitTests() {
-		new GameObject("Elements").AddComponent<InteractiveElementController>();
+		World.Make<InteractiveElementController>("Elements");
 	}
 
 	static T Spawn<T>(Vector3 position, float maxHealth = 100f) where T : Unit, new() {
-		GameObject go = Prefab.Create(typeof(T).Name);
-		T prefab = Add<T>(go);
+		T prefab = World.UnitPrefab<T>(typeof(T).Name);
 		prefab.maxHealth = maxHealth;
-		Add<Movement>(go);
-		Add<NavMeshAgent>(go).speed = 4;
-		Add<Inventory>(go);
-		Add<AmmoController>(go);
-		Add<UnitView>(go);
-		Add<MiniMapPoint>(go);
-		Add<UnitSoundSystem>(go);
-		Add<EmotionSystem>(go);
-		Add<FogLogic>(go);
-		Add<Target.Messanger>(go);
-		Add<ElementInformation>(go);
 		return prefab.Instantiate<T>(position, Quaternion.identity, typeof(T).Name);
 	}
 
 	static T Item<T>(float damage = 0f) where T : Item, new() {
-		T item = Prefab.Create(typeof(T).Name).AddComponent<T>();
+		T item = World.ItemPrefab<T>(typeof(T).Name);
 		Weapon weapon = item as Weapon;
 		if (weapon != null) {
 			weapon.range = 10f;
