@@ -320,6 +320,11 @@ public class BehaviourTests : SceneTest {
 		}
 		Assert.Equal(StrangerBehaviour.Stage.Rest, stranger.stage);
 		Assert.True(Near(unit, 0, 8));
+		// A hurt stranger heals while it rests.
+		unit.TakeHit(10, 0);
+		float hurt = unit.healthCondition;
+		Run(0.5f);
+		Assert.True(unit.healthCondition > hurt);
 	}
 
 	[Fact]
