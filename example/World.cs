@@ -191,6 +191,18 @@ public static class World {
 	}
 
 	/// <summary>
+	/// The cursor with the animation of its fail mark: it grows to full size while it fades.
+	/// </summary>
+	public static PlayerCursor Cursor() {
+		PlayerCursor cursor = Make<PlayerCursor>("Cursor");
+		SpriteAnimation animation = cursor.gameObject.AddComponent<SpriteAnimation>();
+		animation.scaleCurve = AnimationCurve.Linear(0, 0, 1, 1);
+		animation.alphaCurve = AnimationCurve.Linear(0, 1, 1, 0);
+		animation.animationTime = 0.5f;
+		return cursor;
+	}
+
+	/// <summary>
 	/// The scene's singletons, the Scenario (empty placement lists, its start points at the
 	/// origin) and the Player with its hero prefab. The Scenario and the Player wake once setup has
 	/// filled what the scene needs.
@@ -203,7 +215,7 @@ public static class World {
 		map.transform.position = new Vector3(-20, 0, -20);
 		map.width = map.height = 40;
 		DynamicCamera dynamicCamera = Make<DynamicCamera>("Camera");
-		Make<PlayerCursor>("Cursor");
+		Cursor();
 		HUD hud = Make<HUD>("HUD");
 		hud.aimDialog = Make<AimDialog>("AimDialog");
 		hud.messageView = Make<MessageView>("MessageView");

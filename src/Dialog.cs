@@ -121,6 +121,7 @@ public class Dialog : MonoBehaviour {
 	}
 
 	public void Close() {
+		player.controller.timeEngine.Pause(false);
 		Destroy(gameObject);
 	}
 }

@@ -27,6 +27,7 @@ public class ItemLocationInfo : AObject {
 	/// place empty.
 	/// </summary>
 	public void Init(Item item) {
+		Clear();
 		if (item != null) {
 			released = false;
 			discovered = false;
@@ -38,9 +39,22 @@ public class ItemLocationInfo : AObject {
 	/// The saved placement: a copy of the component goes back into the box.
 	/// </summary>
 	public Item Restore(CarComponent component) {
+		Clear();
 		Item item = component.Instantiate();
 		box.PutItem(item);
 		return item;
+	}
+
+	/// <summary>
+	/// The box holds only what the Scenario places: what it holds and what it saved are dropped,
+	/// so its own loading leaves the placement alone.
+	/// </summary>
+	void Clear() {
+		PlayerPrefs.DeleteKey(box.ITEMS);
+		for (int i = 0; i < box.items.Count; i++) {
+			box.items[i].Remove();
+		}
+		box.items.Clear();
 	}
 
 	/// <summary>

@@ -24,7 +24,7 @@ public class Movement : MonoBehaviour {
 	/// <summary>
 	/// True while the unit blocks its cell for the others' paths (outside its battle turn).
 	/// </summary>
-	public bool staticObstacle { get; set; }
+	public bool staticObstacle { get; set; } = true;
 
 	void Awake() {
 		agent = GetComponent<NavMeshAgent>();
@@ -63,8 +63,13 @@ public class Movement : MonoBehaviour {
 		interrupted = true;
 	}
 
+	/// <summary>
+	/// Turning the agent off ends its walk; turning it on keeps a walk already ordered.
+	/// </summary>
 	public void SetUseNavMeshAgent(bool value) {
-		agent.ResetPath();
+		if (!value) {
+			agent.ResetPath();
+		}
 		agent.enabled = value;
 	}
 

@@ -92,8 +92,12 @@ public class PlayerController : TimeEngineListener {
 		}
 	}
 
+	/// <summary>
+	/// The time engine is paused while the dialog is open; closing the dialog resumes it.
+	/// </summary>
 	public void StartDialog(Wastelander wastelander) {
 		hero.movement.Stop();
+		timeEngine.Pause(true);
 		dialog = wastelander.controller.GetDialog(player);
 		wastelander.controller.OnDialogInit(hero);
 	}

@@ -29,13 +29,17 @@ public class UIButton : UIElement {
 	}
 
 	/// <summary>
-	/// The view is pressed while onClicked runs and released after it.
+	/// The view is pressed while onClicked runs and released after it, to Disabled when onClicked
+	/// disabled the button.
 	/// </summary>
 	public void Click() {
 		if (disable) return;
 		if (view != null) view.Press(true);
 		if (onClicked != null) onClicked(this);
-		if (view != null) view.Press(false);
+		if (view != null) {
+			view.Press(false);
+			if (disable) view.Disable(true);
+		}
 	}
 
 	public void Focus() {

@@ -270,10 +270,10 @@ public class BattleAITests : SceneTest {
 
 		EndPlayerTurn();
 		// The far one, out of aggro range, is drawn in by the near one and spends its six points on
-		// steps; the near one takes three steps and one bite.
+		// steps round the near one's cell; the near one takes three steps and one bite.
 		Assert.True(Utils.IsRangeLow(near.beast.position, hero.position, 1));
 		Assert.Equal(hero.maxHealth - 10, hero.healthCondition);
-		Assert.True(far.beast.position.x < 4);
+		Assert.True(far.beast.position.x < 4.5f);
 	}
 
 	[Fact]

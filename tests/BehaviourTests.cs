@@ -244,11 +244,18 @@ public class BehaviourTests : SceneTest {
 		player.hero.AddItem(kit.Instantiate());
 		player.hero.AddItem(kit.Instantiate());
 		Run(6);
-		Assert.StartsWith("Robbery", controller.dialog.name);
+		Run(1);
+		Assert.StartsWith("Robbery", Assert.Single(UnityEngine.Object.FindObjectsOfType<Dialog>()).name);
 		Assert.Equal(14, controller.dialog.behaviour.GetRequiredItemsPrice());
 		Assert.Equal(2, controller.dialog.HandOver().Count);
 		Assert.Single(goods.items);
 		Assert.Equal(2, unit.inventory.itemsCount);
+		Vector3 at = unit.position;
+		controller.dialog.Close();
+		Tap(3, 0);
+		Run(6);
+		Assert.True(controller.dialog == null);
+		Assert.NotEqual(at, unit.position);
 	}
 
 	[Fact]
@@ -411,20 +418,23 @@ public class BehaviourTests : SceneTest {
 			scenario.finalZone = final;
 			scenario.bossSpawner = spawner;
 		});
+		engine.SetStage(TimeEngine.Stage.CutScene);
 		Wastelander unit = Scenario.Find().SpawnBoss();
+		Run(2);
+		Assert.True(Near(unit, 0, 10));
+		controller.StartDialog(unit);
+		Assert.StartsWith("Threat", controller.dialog.name);
+		controller.dialog.Close();
+		player.UpdateReputation(1);
+		controller.StartDialog(unit);
+		Assert.StartsWith("Thanks", controller.dialog.name);
+		controller.dialog.Close();
+		engine.SetStage(TimeEngine.Stage.Normal);
 		Run(1.5f);
 		Assert.Equal(BossBehaviour.Stage.Secure, ((BossBehaviour)unit.controller.activeBehaviour).stage);
 		Vector3 facing = unit.forward;
 		Run(1.5f);
 		Assert.NotEqual(facing, unit.forward);
-		Assert.True(Near(unit, 0, 10));
-		engine.SetStage(TimeEngine.Stage.CutScene);
-		controller.StartDialog(unit);
-		Assert.StartsWith("Threat", controller.dialog.name);
-		player.UpdateReputation(1);
-		controller.StartDialog(unit);
-		Assert.StartsWith("Thanks", controller.dialog.name);
-		engine.SetStage(TimeEngine.Stage.Normal);
 		Scenario.Find().InitFinalBattle();
 		Tap(0, 6);
 		Run(3);

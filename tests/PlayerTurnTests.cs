@@ -291,6 +291,10 @@ public class PlayerTurnTests : SceneTest {
 	[Fact]
 	public void HudButtonsReachTheStageAndTheActionButtonEndsTheTurn() {
 		Battle(new Vector3(0, 0, 8));
+		UIDefaultButtonView view = hud.actionButton.gameObject.AddComponent<UIDefaultButtonView>();
+		for (int i = 0; i < 4; i++) view.states[i] = World.Make<UIElement>("Slot" + i, view);
+		hud.actionButton.view = view;
+		hud.actionButton.show = true;
 		controller.OnElementTap(foe);
 		Assert.Same(foe, controller.cursor.selectedElement);
 		hud.menuButton.Click();
@@ -303,10 +307,32 @@ public class PlayerTurnTests : SceneTest {
 		hud.actionButton.Click();
 		Assert.Equal(PlayerBattleStage.State.None, stage.state);
 		Assert.True(hud.actionPointsBar.hidden && hud.actionButton.disable);
+		EngineLoop.Run(1);
+		Assert.True(view.states[(int)UIDefaultButtonView.State.Disabled].show);
 
 		EngineLoop.Run(10);
 		Assert.Equal(TimeEngine.Stage.Battle, TimeEngine.Find().stage);
 		Assert.Equal(PlayerBattleStage.State.Ready, stage.state);
 		Assert.Equal("11111111", Bar());
+	}
+
+	[Fact]
+	public void TapOnAWallShowsTheFailMarkAndTheTurnStillEnds() {
+		Battle(new Vector3(0, 0, 8), scene: () => World.Wall(new Vector3(3, 0, 0), Vector3.one * 2));
+		controller.OnTap(new Vector3(3, 0, 0));
+		Assert.True(controller.cursor.failMark.visible);
+
+		hud.actionButton.Click();
+		EngineLoop.Run(10);
+		Assert.Equal(PlayerBattleStage.State.Ready, stage.state);
+		Assert.False(controller.cursor.failMark.visible);
+	}
+
+	[Fact]
+	public void PathInTheFirstRoundGoesRoundTheEnemysCell() {
+		Battle(new Vector3(3.5f, 0, 0));
+		controller.OnTap(new Vector3(6, 0, 0));
+		Assert.NotEmpty(controller.cursor.marks);
+		Assert.DoesNotContain(controller.cursor.marks, mark => Vector3.Distance(foe.position, mark.position) < 0.5f);
 	}
 }

@@ -20,18 +20,19 @@ public class ScenarioTests : SceneTest {
 		library.items = items.Concat(parts).ToList();
 		library.startingKits = new[] { new ItemLibrary.ItemsKit { items = new Item[0] } };
 
+		List<ItemLocationInfo> points = new List<ItemLocationInfo> { null, World.ItemPoint("P1", -8, 6), World.ItemPoint("P2", 6, -8), World.ItemPoint("P3", 8, 8), World.ItemPoint("P4", -8, -8) };
+		Scenario scenario = null;
 		World.BuildGame(s => {
+			scenario = s;
 			s.car.id = "car";
 			s.car.position = CAR;
 			s.car.activeRadius = 2;
 			s.car.components = parts;
 			s.car.audioSource = s.car.gameObject.AddComponent<AudioSource>();
 			s.car.closeSound = AudioClip.Create("close", 100, 1, 100, false);
-			s.introInfo.itemLocationInfo = World.ItemPoint("P0", 0, 3);
-			s.itemsPoints = new List<ItemLocationInfo> { s.introInfo.itemLocationInfo, World.ItemPoint("P1", -8, 6), World.ItemPoint("P2", 6, -8), World.ItemPoint("P3", 8, 8), World.ItemPoint("P4", -8, -8) };
+			s.itemsPoints = points;
 			s.recallStorage = World.Make<RecallStorageBox>("RecallStorage");
 			s.recallStorage.id = "recall";
-			s.itemBoxes = new ItemBox[] { s.recallStorage };
 			s.recallKit = new[] { items[2] };
 			s.recallStartPoint = new GameObject("Recall").transform;
 			s.recallStartPoint.position = RECALL;
@@ -50,6 +51,10 @@ public class ScenarioTests : SceneTest {
 			s.bossSpawner.bossPrefab = World.WastelanderPrefab<BossBehaviour>("Boss", boss => boss.rotateTime = boss.ratateAngle = new Interval(1, 2));
 			s.finalZone.spawners.Add(s.bossSpawner);
 		});
+		// The intro point is built after the Scenario, the others before it, and the save lists are
+		// filled by the Scenario's editor helper.
+		scenario.itemsPoints[0] = scenario.introInfo.itemLocationInfo = World.ItemPoint("P0", 0, 3);
+		scenario.GetDataStoreElements();
 	}
 
 	static Player Load() {
@@ -241,6 +246,22 @@ public class ScenarioTests : SceneTest {
 		player.hero.RemoveItem(part);
 		scenario.OnQuestItemRemoved(part);
 		Assert.Same(part, scenario.reservedStorages[0].items[0]);
+	}
+
+	[Fact]
+	public void LaterRunsHoldEachPartOnceAtItsSavedPointAndTakingItReleasesThePoint() {
+		Load();
+		Scenario.Find().IntroCompleted();
+		System.Func<string> placement = () => string.Join(" ", Scenario.Find().itemsPoints.Select(point => point.name + string.Concat(Titles(point.box.items))));
+		string placed = placement();
+		for (int run = 0; run < 2; run++) {
+			Scenario.Find().Quit();
+			NextProcess();
+			Assert.Equal(placed, placement());
+		}
+		ItemLocationInfo intro = Scenario.Find().introInfo.itemLocationInfo;
+		intro.box.TakeItem(intro.box.items[0], Player.Find().hero);
+		Assert.True(intro.released);
 	}
 
 	[Fact]

@@ -156,12 +156,7 @@ public class UITests : SceneTest {
 
 	PlayerCursor MakeCursor() {
 		World.Make<SceneResources>("Resources");
-		var cursor = World.Make<PlayerCursor>("Cursor");
-		var animation = cursor.gameObject.AddComponent<SpriteAnimation>();
-		animation.scaleCurve = AnimationCurve.Linear(0, 0, 1, 1);
-		animation.alphaCurve = AnimationCurve.Linear(0, 1, 1, 0);
-		animation.animationTime = 0.5f;
-		return cursor;
+		return World.Cursor();
 	}
 
 	[Fact]
