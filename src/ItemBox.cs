@@ -82,16 +82,23 @@ public class ItemBox : InteractiveElement {
 	/// </summary>
 	public void LoadItems() {
 		if (PlayerPrefs.HasKey(ITEMS)) {
-			for (int i = 0; i < items.Count; i++) {
-				items[i].Remove();
-			}
-			items.Clear();
+			RemoveItems();
 
 			List<Item> saved = ItemLibrary.LoadItems(ITEMS);
 			for (int i = 0; i < saved.Count; i++) {
 				PutItem(saved[i]);
 			}
 		}
+	}
+
+	/// <summary>
+	/// Destroys the items the box holds.
+	/// </summary>
+	public void RemoveItems() {
+		for (int i = 0; i < items.Count; i++) {
+			items[i].Remove();
+		}
+		items.Clear();
 	}
 
 	Zone GetClosestZone() {

@@ -51,10 +51,7 @@ public class ItemLocationInfo : AObject {
 	/// </summary>
 	void Clear() {
 		PlayerPrefs.DeleteKey(box.ITEMS);
-		for (int i = 0; i < box.items.Count; i++) {
-			box.items[i].Remove();
-		}
-		box.items.Clear();
+		box.RemoveItems();
 	}
 
 	/// <summary>
