@@ -288,10 +288,12 @@ public class AmbientSoundManager : MonoBehaviour
 	void Blend (AudioClip clip, float blendTime = DEFAUL_BLEND_TIME)
 	{		
 		AudioSource audioSource = GetFreeAudioSources ();
+		// With no source free, the fading secondary is taken for the new clip.
+		if (audioSource == null)
+			audioSource = secondryAudioSource;
 		if (audioSource != null) 
 		{
-			// The old primary becomes the fading secondary, and the new one starts silent. If no
-			// source is free, nothing changes.
+			// The old primary becomes the fading secondary, and the new one starts silent.
 			secondryAudioSource = primaryAudioSource;
 			primaryAudioSource = audioSource;
 			

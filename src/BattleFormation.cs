@@ -77,7 +77,8 @@ public class BattleFormation : MonoBehaviour
     public void UpdatedTarget(Unit target)
     {
         this.target = target;
-        // The candidate pool is rebuilt from every map cover near the new target.
+        // The candidate pool is rebuilt from every map cover near the new target that no comrade
+        // holds.
         activeCovers.Clear();
 
         var point = target.position;
@@ -85,7 +86,7 @@ public class BattleFormation : MonoBehaviour
         for (int i = 0; i < covers.Length; i++)
         {
             var cover = covers[i];
-            if (Utils.IsRangeLow(cover.position, point, activeRadius))
+            if (Utils.IsRangeLow(cover.position, point, activeRadius) && !coversMapping.ContainsValue(cover))
             {
                 activeCovers.Add(cover);
             }
@@ -163,7 +164,7 @@ public class BattleFormation : MonoBehaviour
                 // passing it.
                 if (Vector3.Dot(point - target.position, point - wastelander.position) < 0)
                 {
-                    var chance = wastelander.weapon.GetHitChance(wastelander.position, target, wastelander.weaponSkill);
+                    var chance = wastelander.weapon.GetHitChance(point, target, wastelander.weaponSkill);
                     if (chance >= minHitChance)
                     {
                         path.AddRange(map.GetPath(wastelander.position, point, 0.5f));
@@ -367,6 +368,7 @@ public class BattleFormation : MonoBehaviour
 
         if (coversMapping.ContainsKey(wastelander))
         {
+            activeCovers.Add(coversMapping[wastelander]);
             coversMapping.Remove(wastelander);
         }
     }

@@ -122,9 +122,8 @@ public class BeastController : TimeEngineListener {
 				foreach(RaycastHit hit in hits) {
 					Obstacle obstacle = hit.collider.GetComponent<Obstacle>();
 					if (obstacle != null) {
-						// Each obstacle hit overwrites visibility, so only the last hit in the
-						// returned array decides.
-						visibility = -obstacle.visibility;
+						// Each obstacle hit takes its visibility off what is left.
+						visibility -= obstacle.visibility;
 					}
 				}
 				return visibility > 0;

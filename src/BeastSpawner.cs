@@ -44,8 +44,8 @@ public class BeastSpawner : Spawner
 		this.hero = hero;
 
 		// A saved beast position replaces the spawner's own; if it is out of range nothing spawns
-		// now, and FixedUpdate later spawns at the spawner's position.
-		if (timer <= 0)
+		// now, and FixedUpdate later spawns at the spawner's position. A living beast stays alone.
+		if (beast == null && timer <= 0)
 		{
 			if (PlayerPrefs.HasKey(BEAST_POSITION))
 			{

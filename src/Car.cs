@@ -188,9 +188,12 @@ public class Car : ItemBox
 		component.Install();
 		for (int i = 0; i < requiredComponents.Count; i++)
 		{
-			// Matches by SameAs rather than by reference.
+			// Matches by SameAs rather than by reference; one component meets one requirement.
 			if (requiredComponents[i].SameAs(component))
+			{
 				requiredComponents.RemoveAt(i);
+				break;
+			}
 		}
 	}
 

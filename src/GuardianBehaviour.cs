@@ -140,7 +140,10 @@ public class GuardianBehaviour : WastelanderBehaviour
         if (CheckWarnings())
         {
             player.UpdateReputation(theftPenalty);
-            player.RemoveAccessKey(guardPoint.secureAreaId);
+            if (guardPoint != null)
+            {
+                player.RemoveAccessKey(guardPoint.secureAreaId);
+            }
 
             wastelander.view.soundSystem.Play(UnitSoundSystem.Sound.Alarm);
 
@@ -155,7 +158,7 @@ public class GuardianBehaviour : WastelanderBehaviour
                 player.controller.Attack(wastelander);
             }
         }
-        else if (player.reputation < guardPoint.securityLevel && !player.CheckAccessKey(guardPoint.secureAreaId))
+        else if (guardPoint != null && player.reputation < guardPoint.securityLevel && !player.CheckAccessKey(guardPoint.secureAreaId))
         {
             if (controller.CheckVisibility(hero.pivot))
             {
@@ -284,14 +287,14 @@ public class GuardianBehaviour : WastelanderBehaviour
 
     public override Dialog GetDialog(Player player)
     {
-        // Same access rule as the warning check in UpdateBehaviour, so guards with access see the
-        // default dialog.
-        return (player.reputation >= guardPoint.securityLevel || player.CheckAccessKey(guardPoint.secureAreaId)) ? defaultDialog.Instantiate(player, this) : warningDialog.Instantiate(player, this);
+        // Same access rule as the warning check in UpdateBehaviour, so guards with access, or with
+        // no area to guard, see the default dialog.
+        return (guardPoint == null || player.reputation >= guardPoint.securityLevel || player.CheckAccessKey(guardPoint.secureAreaId)) ? defaultDialog.Instantiate(player, this) : warningDialog.Instantiate(player, this);
     }
 
     public override bool IsBribePossible()
     {
-        return wastelander.loyalty == 0;
+        return guardPoint != null && wastelander.loyalty == 0;
     }
 
     public override void OnDialogInit(Hero hero)

@@ -98,6 +98,10 @@ public class HunterSpawner : Spawner
 		// Hero death clears this spawner's saved state.
 		this.hero.onDied += OnHeroDied;
 
+		// A living hunter stays alone.
+		if (wastelander != null)
+			return;
+
 		if (PlayerPrefs.HasKey(WASTLELANDER_POSITION))
 		{
 			Vector3 position = PlayerPrefsX.GetVector3(WASTLELANDER_POSITION);

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 /// </summary>
 public class Obstacle : MonoBehaviour {
 	/// <summary>
-	/// Sight passes only through an obstacle whose visibility is negative.
+	/// How much of the sight through it the obstacle takes; at 1 none is left.
 	/// </summary>
 	public float visibility = 1f;
 

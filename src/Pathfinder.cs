@@ -50,11 +50,13 @@ public class Pathfinder {
 		}
 
 		/// <summary>
-		/// Sum of axis differences, e.g. (0,0) to (2,-3) gives 5; GetPath uses it as the heuristic.
+		/// Steps between the tiles on the hex grid, whose odd rows sit half a tile back, e.g. (0,0)
+		/// to (2,3) gives 3; GetPath uses it as the heuristic.
 		/// </summary>
 		public static int Distance( Point pointA, Point pointB ) {
-			var point = pointB - pointA;
-			return Mathf.Abs(point.x) + Mathf.Abs(point.y);
+			var x = (pointB.x - (pointB.y + (pointB.y & 1)) / 2) - (pointA.x - (pointA.y + (pointA.y & 1)) / 2);
+			var y = pointB.y - pointA.y;
+			return (Mathf.Abs(x) + Mathf.Abs(y) + Mathf.Abs(x + y)) / 2;
 		}
 
 		public static Point operator +(Point pointA, Point pointB) {
@@ -243,9 +245,9 @@ public class Pathfinder {
 						}
 					}
 				}
-				// No passable neighbour, so an empty list rather than null.
+				// No passable neighbour gives an empty list; neighbours that none reaches give null.
 				if ( penultimatePoint.Equals(to) ) {
-					return new List<Point>();
+					return points.Count > 0 ? null : new List<Point>();
 				} else {
 					to = penultimatePoint;
 				}

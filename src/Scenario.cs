@@ -276,7 +276,7 @@ public class Scenario : MonoBehaviour
 	
 	/// <summary>
 	/// Stores, for each car component in order, the index in itemsPoints of the point holding its
-	/// item. A component with no mapped item keeps 0. The order of car.components and itemsPoints
+	/// item. A component with no mapped item keeps -1. The order of car.components and itemsPoints
 	/// must stay the same between saves.
 	/// </summary>
 	void SaveScenarioData ()
@@ -286,6 +286,7 @@ public class Scenario : MonoBehaviour
 		for (int i = 0; i < car.components.Count; i ++) 
 		{
 			CarComponent component = car.components [i];
+			indexies[i] = -1;
 			foreach (Item item in itemsMap.Keys) 
 			{
 				if (component.SameAs(item))
@@ -310,6 +311,10 @@ public class Scenario : MonoBehaviour
 			// Bounded by both lengths, so a save from a shorter component list still loads.
 			for (int i = 0; i < car.components.Count && i < indexies.Length; i++) 
 			{
+				// A part that had no free point is not placed.
+				if (indexies[i] < 0)
+					continue;
+
 				CarComponent component = car.components[i];
 				ItemLocationInfo itemPoint = itemsPoints[indexies[i]];
 

@@ -48,6 +48,15 @@ public class TraderBehaviour : WastelanderBehaviour
             miniMapController.onVisibilityUpdated -= OnVisibilityUpdated;
         }
     }
+    void OnDestroy()
+    {
+        MiniMapController miniMapManager = MiniMapController.Find();
+
+        if ( miniMapManager != null )
+        {
+            miniMapManager.onVisibilityUpdated -= OnVisibilityUpdated;
+        }
+    }
     public override void OnDialogInit( Hero hero )
     {
         wastelander.Aim( hero.position );

@@ -160,7 +160,7 @@ public class WastelanderController : TimeEngineListener {
 				foreach (RaycastHit hit in hits) {
 					Obstacle obstacle = hit.collider.GetComponent<Obstacle>();
 					if (obstacle != null) {
-						visibility = -obstacle.visibility;
+						visibility -= obstacle.visibility;
 					}
 				}
 				return visibility > 0;

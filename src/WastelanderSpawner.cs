@@ -111,8 +111,9 @@ public class WastelanderSpawner : Spawner
 	{
 		this.hero = hero;
 
-		// Without autoRespawn a saved timer is ignored.
-		if (autoRespawn == false || timer <= 0)
+		// Without autoRespawn a saved timer is ignored. A kill in this session or a living
+		// wastelander spawns nothing.
+		if (!killed && wastelander == null && (autoRespawn == false || timer <= 0))
 		{
 			if (PlayerPrefs.HasKey(WASTLELANDER_POSITION))
 			{

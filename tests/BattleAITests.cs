@@ -290,9 +290,12 @@ public class BattleAITests : SceneTest {
 		Wastelander one = first.wastelander, two = second.wastelander;
 		List<Vector3> path = new List<Vector3>();
 
-		// The one cover goes to the first comrade that asks.
-		Assert.True(formation.GetCoveredPosition(one, 0.1f, path));
+		// The one cover goes to the first comrade that asks, judged from its attack point (the
+		// chance from where the unit stands is 0.30, from the point 0.33); it stays his when the
+		// target is set again.
+		Assert.True(formation.GetCoveredPosition(one, 0.32f, path));
 		Assert.True(cover.Contains(path[path.Count - 1]));
+		formation.UpdatedTarget(hero);
 		Assert.False(formation.GetCoveredPosition(two, 0.1f, path));
 		Assert.True(formation.GetAttackPosition(two, 0.5f, path));
 		Assert.True(Utils.IsRangeLow(path[path.Count - 1], hero.position, 7));

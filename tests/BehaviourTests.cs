@@ -163,6 +163,9 @@ public class BehaviourTests : SceneTest {
 		area.securityLevel = 5;
 		area.secureAreaId = "gate";
 		area.points = new[] { spawner.transform, At(0, 8) };
+		// A guardian with no area stands and talks.
+		GuardianSpawner idle;
+		Spawn<GuardianSpawner, GuardianBehaviour>(-10, -6, out idle).defaultDialog = World.DialogPrefab("Idle");
 		Play();
 		Wastelander unit = spawner.wastelander;
 		Item kit = World.ItemPrefab<MedKit>("MedKit").Instantiate();
@@ -178,6 +181,9 @@ public class BehaviourTests : SceneTest {
 		Assert.False(dialog.Bribe(kit));
 		player.UpdateReputation(-5);
 		dialog.Close();
+		controller.StartDialog(idle.wastelander);
+		Assert.StartsWith("Idle", controller.dialog.name);
+		controller.dialog.Close();
 		Tap(3, 5);
 		Run(4);
 		Assert.True(controller.dialog == null);
@@ -296,6 +302,13 @@ public class BehaviourTests : SceneTest {
 		bool rested = false;
 		for (int i = 0; i < 200 && !(rested && scavenger.credits > 0); i++) {
 			Run(0.2f);
+			if (unit.warming && !rested) {
+				// A hurt scavenger heals while it rests.
+				unit.TakeHit(10, 0);
+				float hurt = unit.healthCondition;
+				Run(0.2f);
+				Assert.True(unit.healthCondition > hurt);
+			}
 			rested |= unit.warming;
 		}
 		Assert.True(rested);
@@ -460,5 +473,8 @@ public class BehaviourTests : SceneTest {
 		Run(8);
 		AssertBattleBy(beast.controller);
 		Assert.Equal(UnitSoundSystem.Sound.Alarm, beast.view.soundSystem.lastSound);
+		// A wall that takes half the sight leaves the hero in view.
+		World.Wall((beast.pivot + player.hero.pivot) / 2, Vector3.one * 0.2f).visibility = 0.5f;
+		Assert.True(beast.controller.CheckVisibility(player.hero.pivot));
 	}
 }

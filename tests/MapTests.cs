@@ -41,6 +41,13 @@ public class MapTests : SceneTest {
 		Assert.False(map.CheckPoint(new Vector3(5, 0, 2 * ROW2), 0.25f));
 		Assert.True(map.CheckPoint(from, 0.5f));
 		Assert.Equal(new Vector3(6, 0, 2 * ROW2), map.GetMapPoint(new Vector3(5.4f, 0, 2 * ROW2), 1f));
+
+		// In a row of five cells, a blocked cell 3 whose free neighbours lie beyond blocked cell 1
+		// is out of reach.
+		Pathfinder row = new Pathfinder(5, 1);
+		row.SetWeight(new Pathfinder.Point(1, 0), -1);
+		row.SetWeight(new Pathfinder.Point(3, 0), -1);
+		Assert.Equal(float.PositiveInfinity, row.GetDistance(new Pathfinder.Point(0, 0), new Pathfinder.Point(3, 0)));
 	}
 
 	[Fact]

@@ -171,6 +171,9 @@ public class ScenarioTests : SceneTest {
 		scenario.IntroCompleted();
 		List<ItemBox> boxes = scenario.itemsPoints.Select(point => point.box).Where(box => box.items.Count > 0).ToList();
 		string last = boxes[2].items[0].title;
+		// The first part is needed twice.
+		CarComponent twice = scenario.car.components.First(part => part.SameAs(boxes[0].items[0]));
+		scenario.car.requiredComponents.Add(twice);
 		boxes[0].TakeItem(boxes[0].items[0], player.hero);
 		boxes[1].TakeItem(boxes[1].items[0], player.hero);
 		string[] carried = Titles(player.hero.inventory.GetItems<CarComponent>().Cast<Item>().ToList());
@@ -178,7 +181,7 @@ public class ScenarioTests : SceneTest {
 		player.controller.OnTap(CAR);
 		EngineLoop.Run(4);
 		Assert.Equal(carried, player.controller.installedCarComponents);
-		Assert.Equal(new[] { last }, player.controller.scenarioInfo);
+		Assert.Equal(new[] { last, twice.title }, player.controller.scenarioInfo);
 		Assert.Empty(player.hero.inventory.GetItems<CarComponent>());
 		Assert.True(player.GetProgress() > 0.6f);
 		player.controller.OnTap(Vector3.zero);
@@ -192,6 +195,7 @@ public class ScenarioTests : SceneTest {
 
 		scenario.timeEngine.SetStage(TimeEngine.Stage.Normal);
 		boxes[2].TakeItem(boxes[2].items[0], player.hero);
+		player.hero.AddItem(twice.Instantiate());
 		EngineLoop.Step();
 		Assert.Equal(Player.Session.Final, Player.session);
 		Assert.Equal(TimeEngine.Stage.CutScene, scenario.timeEngine.stage);
@@ -262,6 +266,20 @@ public class ScenarioTests : SceneTest {
 		ItemLocationInfo intro = Scenario.Find().introInfo.itemLocationInfo;
 		intro.box.TakeItem(intro.box.items[0], Player.Find().hero);
 		Assert.True(intro.released);
+
+		// With two points for the three parts, the part left out (here the last one, after the
+		// intro's) stays out of later runs.
+		World.Restart();
+		PlayerPrefs.DeleteAll();
+		System.Action twoPoints = () => { BuildScene(); Scenario.Find().itemsPoints.RemoveRange(2, 3); };
+		UnityEngine.Random.InitState(1);
+		World.Load(SCENE, twoPoints);
+		Scenario.Find().IntroCompleted();
+		placed = placement();
+		Scenario.Find().Quit();
+		World.Restart();
+		World.Load(SCENE, twoPoints);
+		Assert.Equal(placed, placement());
 	}
 
 	[Fact]
