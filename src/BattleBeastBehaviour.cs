@@ -147,12 +147,10 @@ public class BattleBeastBehaviour : BeastBehaviour, AttackObserver {
 	}
     
 	public void OnTargetHit(AttackResult result, Target target, Hit hit) {
-		Unit unit = target as Unit;
-		// Target is assumed to be a Unit; the cast result is used without a null check.
 		if (result == AttackResult.Miss) {
-			unit.messanger.ShowMessage("Miss");
-		} else if (unit.alive) {
-			unit.messanger.ShowMessage(Mathf.RoundToInt(hit.damage).ToString(), result == AttackResult.Crit);
+			target.messanger.ShowMessage("Miss");
+		} else if (target.alive) {
+			target.messanger.ShowMessage(Mathf.RoundToInt(hit.damage).ToString(), result == AttackResult.Crit);
 		}
 	}
 

@@ -50,7 +50,7 @@ public class BattleBehaviour : WastelanderBehaviour, AttackObserver
 		get
 		{
 			// Truncates, so 7 points at price 2 give 3 steps.
-			return (int)((float)actionPoints / (float)wastelander.movementPrice);
+			return (int)((float)actionPoints / wastelander.movementPrice);
 		}
 	}
 

@@ -157,7 +157,7 @@ public class BattleBehaviourLogic : AObject
         // Lerp clamps its factor to 0..1. With no ammo the bar is 0.75, and with ammo at or above
         // the shots needed it is 0.25. One round against 3 needed shots gives about 0.58, so
         // scarce ammo demands a better shot.
-        return Mathf.Lerp(OPTIMAL_HIT_CHANCE, MIN_HIT_CHANCE, (float)ammo / (float)shootsCount);
+        return Mathf.Lerp(OPTIMAL_HIT_CHANCE, MIN_HIT_CHANCE, (float)ammo / shootsCount);
     }
 
     /// <summary>

@@ -270,8 +270,7 @@ public class PlayerBattleStage: PlayerControllerStage, AttackObserver
         state = State.Ready;
         if (selectedElement != null)
         {
-            // Casting through object lets the as-check be applied to the selected element.
-            var target = (object)selectedElement as Target;
+            var target = selectedElement as Target;
             if (target != null)
             {
                 // Once movement ends, a selected target in weapon range starts the attack (the aim
@@ -482,7 +481,7 @@ public class PlayerBattleStage: PlayerControllerStage, AttackObserver
             }
             else
             {
-                playerController.cursor.SelectElement(hero, hero.information.GetCenterOffset(), (Vector3)hero.information.GetSize(), hero.information.title, false);
+                playerController.cursor.SelectElement(hero, hero.information.GetCenterOffset(), hero.information.GetSize(), hero.information.title, false);
                 selectedElement = hero;
             }
         }
@@ -614,7 +613,7 @@ public class PlayerBattleStage: PlayerControllerStage, AttackObserver
                 }
                 else 
                 {
-                    var itemBox = (object)element as ItemBox;
+                    var itemBox = element as ItemBox;
                     if (itemBox != null)
                     {
                         playerController.cursor.SelectElement(itemBox, offset.GetCenterOffset(), offset.GetSize(), offset.title, itemBox.owner);

@@ -7,7 +7,7 @@ public class RallyPoint : InteractiveElement
 
 	public RallyPoint Instantiate()
 	{
-		RallyPoint copy = Instantiate(this) as RallyPoint;
+		RallyPoint copy = Instantiate(this);
 		copy.name = name;
 		return copy;
 	}

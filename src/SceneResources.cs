@@ -14,7 +14,7 @@ public class SceneResources : MonoBehaviour {
 	static SceneResources current {
 		get {
 			if (sceneResourcesReference == null) {
-				sceneResourcesReference = FindObjectOfType(typeof(SceneResources)) as SceneResources;
+				sceneResourcesReference = FindObjectOfType<SceneResources>();
 			}
 			return sceneResourcesReference;
 		}
@@ -59,7 +59,7 @@ public class SceneResources : MonoBehaviour {
 	}
 
 	public static GameObject InstantiateItem( GameObject item, Vector3 position, Quaternion rotation ) {
-		var gameObject = (GameObject)Instantiate( item, position, rotation );
+		var gameObject = Instantiate( item, position, rotation );
 		// Replaces the "(Clone)" suffix Unity adds so the object returns to the prefab's queue.
 		gameObject.name = item.name;
 		return gameObject;

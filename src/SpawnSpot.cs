@@ -24,7 +24,7 @@ public class SpawnSpot : AObject
 	{
 		// All three axes share one random fraction of randomAngle: randomAngle (0, 180, 0) with
 		// Random.value 0.5 gives a 90 degree yaw.
-		GameObject item = (GameObject)Object.Instantiate(
+		GameObject item = Object.Instantiate(
 			obj,
 			position,
 			randomRotate ? 

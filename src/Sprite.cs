@@ -180,10 +180,10 @@ public class Sprite : AObject
 		float w = 1f / cols;
 		float h = 1f / rows;
 		return new Vector2[] {
-			new Vector2((float)(offset % cols) * w, (float)(offset / cols) * h),
-			new Vector2((float)(offset % cols) * w, (float)(offset / cols) * h + h),
-			new Vector2((float)(offset % cols) * w + w, (float)(offset / cols) * h + h),
-			new Vector2((float)(offset % cols) * w + w, (float)(offset / cols) * h)
+			new Vector2((offset % cols) * w, (offset / cols) * h),
+			new Vector2((offset % cols) * w, (offset / cols) * h + h),
+			new Vector2((offset % cols) * w + w, (offset / cols) * h + h),
+			new Vector2((offset % cols) * w + w, (offset / cols) * h)
 		};
 	}
 

@@ -49,18 +49,6 @@ namespace UnityEngine {
 			return IsAlive(o);
 		}
 
-		public static Object Instantiate(Object original) {
-			return Copy(original, false, Vector3.zero, Quaternion.identity, null);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
-			return Copy(original, true, position, rotation, null);
-		}
-
-		public static Object Instantiate(Object original, Transform parent) {
-			return Copy(original, false, Vector3.zero, Quaternion.identity, parent);
-		}
-
 		public static T Instantiate<T>(T original) where T : Object {
 			return (T)Copy(original, false, Vector3.zero, Quaternion.identity, null);
 		}
@@ -129,11 +117,6 @@ namespace UnityEngine {
 			if (go == null && target is Component c) go = c.gameObject;
 			if (!IsAlive(go)) return;
 			go.transform.root.gameObject.dontDestroy = true;
-		}
-
-		public static Object FindObjectOfType(Type type) {
-			foreach (Object o in EngineLoop.FindAll(type)) return o;
-			return null;
 		}
 
 		public static T FindObjectOfType<T>() {
