@@ -34,7 +34,7 @@ public class BeastController : TimeEngineListener {
 	void FixedUpdate() {
 		// Behaviour updates only every DELAY ticks, with scaled delta time passed in.
 		if (!pause && !sleeping && GetTick(DELAY)) {
-			activeBehaviour.UpdateBehaviour(Time.deltaTime * 10);
+			activeBehaviour.UpdateBehaviour(Time.deltaTime * DELAY);
 		}
 	}
 

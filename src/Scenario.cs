@@ -528,7 +528,7 @@ public class Scenario : MonoBehaviour
 	{
 		// Quest and equipped items are always kept. Of the rest, a rounded share is kept at
 		// random: a rate of 0.55 on 10 items gives RoundToInt(5.5) = 6 kept.
-		if (Player.difficulty > 0)
+		if (Player.difficulty > MIN_ITEMS_PENALTY_DIFFICLTY)
 		{
 			List<Item> items = hero.inventory.items;
 			List<Item> loseItems = new List<Item>();

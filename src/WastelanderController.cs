@@ -34,7 +34,7 @@ public class WastelanderController : TimeEngineListener {
 
 	void FixedUpdate() {
 		if (!pause && !sleeping && GetTick(DELAY)) {
-			activeBehaviour.UpdateBehaviour(Time.deltaTime * 10);
+			activeBehaviour.UpdateBehaviour(Time.deltaTime * DELAY);
 		}
 	}
 
