@@ -83,7 +83,7 @@ public class BanditBehaviour : WastelanderBehaviour {
 			if (waitTimer <= 0) {
 				destinationPoint = patrolPoint.GetNextPoint();
 				wastelander.movement.Move(destinationPoint);
-				SetStage(stage = Stage.Follow);
+				SetStage(Stage.Follow);
 			} else {
 				waitTimer -= deltaTime;
 				if (rotateTimer <= 0) {

@@ -114,7 +114,7 @@ public class HermitBehaviour : WastelanderBehaviour
 
                     wastelander.movement.Move(destinationPoint);
 
-                    SetStage(stage = Stage.Follow);
+                    SetStage(Stage.Follow);
                 }
                 else
                 {
