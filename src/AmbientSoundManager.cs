@@ -287,7 +287,7 @@ public class AmbientSoundManager : MonoBehaviour
 	
 	void Blend (AudioClip clip, float blendTime = DEFAUL_BLEND_TIME)
 	{		
-		AudioSource audioSource = GetFreeAudioSources ();
+		AudioSource audioSource = GetFreeAudioSource ();
 		// With no source free, the fading secondary is taken for the new clip.
 		if (audioSource == null)
 			audioSource = secondryAudioSource;
@@ -307,7 +307,7 @@ public class AmbientSoundManager : MonoBehaviour
 		}
 	}
 	
-	AudioSource GetFreeAudioSources ()
+	AudioSource GetFreeAudioSource ()
 	{
 		for (int i = 0; i < audioSources.Length; i++) 
 		{

@@ -40,10 +40,10 @@ public class BattleHelper : AObject
         for (int i = 0; i < securePoints.Length; i++)
         {
             // Stored points are offsets from this helper's position.
-            var localPoint = position + securePoints[i];
-            if (Utils.IsRangeHigh(point, localPoint, minRange))
+            var worldPoint = position + securePoints[i];
+            if (Utils.IsRangeHigh(point, worldPoint, minRange))
             {
-                var angle = Vector3.Angle(target - point, localPoint - point);
+                var angle = Vector3.Angle(target - point, worldPoint - point);
 
                 // The widest angle from the direction to the target wins, up to 180 degrees for a
                 // point directly away. A point at exactly 0 degrees never beats the starting max
@@ -51,7 +51,7 @@ public class BattleHelper : AObject
                 if (angle > max)
                 {
                     max = angle;
-                    result = localPoint;
+                    result = worldPoint;
                 }
             }
         }
@@ -69,15 +69,15 @@ public class BattleHelper : AObject
 
         for (int i = 0; i < banditsPoints.Length; i++)
         {
-            var localPoint = position + banditsPoints[i];
-            if (Utils.IsRangeHigh(point, localPoint, minRange))
+            var worldPoint = position + banditsPoints[i];
+            if (Utils.IsRangeHigh(point, worldPoint, minRange))
             {
-                var angle = Vector3.Angle(target - point, localPoint - point);
+                var angle = Vector3.Angle(target - point, worldPoint - point);
 
                 if (angle > max)
                 {
                     max = angle;
-                    result = localPoint;
+                    result = worldPoint;
                 }
             }
         }

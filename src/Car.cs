@@ -139,20 +139,20 @@ public class Car : ItemBox
 		List<CarComponent> items = player.hero.inventory.GetItems<CarComponent>();
 		if (items.Count > 0)
 		{
-			string[] str = new string[items.Count];
+			string[] titles = new string[items.Count];
 			while (items.Count > 0)
 			{
 				CarComponent item = items[0];
 				// items shrinks by one each pass, so this fills slots 0, 1, 2… in order. For
 				// example, 3 items fill 0, 1 and 2.
-				str[str.Length - items.Count] = item.title;
+				titles[titles.Length - items.Count] = item.title;
 				items.Remove(item);
 				player.hero.RemoveItem(item);
 
 				InstallComponent(item);
 			}
 
-			player.controller.ShowInstalledCarComponents(str);
+			player.controller.ShowInstalledCarComponents(titles);
 			PlaySound(installSound);
 		}
 

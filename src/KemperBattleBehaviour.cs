@@ -133,11 +133,11 @@ public class KemperBattleBehaviour : BattleBehaviourLogic
         var points = GetPointsAround(target.position, point, 0.5f);
         for (int i = 0; i < points.Count; i++)
         {
-            var point2 = points[i];
-            hitChance = wastelander.weapon.GetHitChance(point2, target, wastelander.weaponSkill);
+            var candidate = points[i];
+            hitChance = wastelander.weapon.GetHitChance(candidate, target, wastelander.weaponSkill);
             if (map.CheckPoint(points[i], 0.5f) && hitChance > minHitChance)
             {
-                return map.GetPath(wastelander.position, point2, 0.5f);
+                return map.GetPath(wastelander.position, candidate, 0.5f);
             }
         }
 
@@ -146,13 +146,13 @@ public class KemperBattleBehaviour : BattleBehaviourLogic
 
     private List<Vector3> GetPointWithBetterRange(Vector3 point, Vector3 target, float range)
     {
-        Vector3 point2 = target + (point - target).normalized * (range + 0.5f);
-        if (map.CheckPoint(point2, 0.5f))
+        Vector3 rangePoint = target + (point - target).normalized * (range + 0.5f);
+        if (map.CheckPoint(rangePoint, 0.5f))
         {
-            return map.GetPath(point, point2, 0.5f);
+            return map.GetPath(point, rangePoint, 0.5f);
         }
 
-        List<Vector3> pointsAround = GetPointsAround(target, point2, 0.5f);
+        List<Vector3> pointsAround = GetPointsAround(target, rangePoint, 0.5f);
         for (int i = 0; i < pointsAround.Count; i++)
         {
             if (map.CheckPoint(pointsAround[i], 0.5f))

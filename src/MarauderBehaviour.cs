@@ -46,12 +46,12 @@ public class MarauderBehaviour : WastelanderBehaviour
         if (wastelander.loyalty < 0 || hero.inventory.GetPrice(true) >= greed)
         {
             // Each ratio is one side's healthCondition over the other side's average damage.
-            float heroHealthRate = wastelander.healthCondition / hero.weapon.averageDamage;
-            float wastelanderHealthRate = hero.healthCondition / wastelander.weapon.averageDamage;
+            float heroHitsToWin = wastelander.healthCondition / hero.weapon.averageDamage;
+            float wastelanderHitsToWin = hero.healthCondition / wastelander.weapon.averageDamage;
 
             // Example: 100 over hero damage 20 gives 5, and 60 over marauder damage 15 gives 4;
             // with bravery 1, 4 < 5 means aggressive.
-            return wastelanderHealthRate < heroHealthRate * bravery;
+            return wastelanderHitsToWin < heroHitsToWin * bravery;
         }
 
         return false;

@@ -187,11 +187,11 @@ public class Pathfinder {
 		if ( Contains( point ) ) {
 			var offsets = (point.y & 1) == 1 ? offsetsLeft : offsetsRight;
 			for (int i = 0; i < offsets.Length; i++) {
-				var point1 = point + offsets[i];
-				if ( Contains( point1 ) ) {
+				var neighbour = point + offsets[i];
+				if ( Contains( neighbour ) ) {
 					// Skips impassable tiles and tiles sharing no bit with the query mask.
-					if ( GetWeightFast( point1 ) >= 0 && (GetMaskFast(point1) & mask) > 0 ) {
-						list.Add(GetNodeByPoint(point1));
+					if ( GetWeightFast( neighbour ) >= 0 && (GetMaskFast(neighbour) & mask) > 0 ) {
+						list.Add(GetNodeByPoint(neighbour));
 					}
 				}
 			}
@@ -204,10 +204,10 @@ public class Pathfinder {
 		if ( Contains( point ) ) {
 			var offsets = (point.y & 1) == 1 ? offsetsLeft : offsetsRight;
 			for (int i = 0; i < offsets.Length; i++) {
-				var point1 = point + offsets[i];
-				if ( Contains( point1 ) ) {
-					if ( GetWeightFast( point1 ) >= 0 && (GetMaskFast(point1) & mask) > 0 ) {
-						list.Add(point1);
+				var neighbour = point + offsets[i];
+				if ( Contains( neighbour ) ) {
+					if ( GetWeightFast( neighbour ) >= 0 && (GetMaskFast(neighbour) & mask) > 0 ) {
+						list.Add(neighbour);
 					}
 				}
 			}
@@ -264,38 +264,38 @@ public class Pathfinder {
 				// earliest open node.
 				var weight = float.MaxValue;
 				for (int i = 0; i < openList.Count; i++) {
-					var node1 = openList[i];
-					var weight1 = Point.Distance( node1.point, to ) + node1.weight;
-					if (weight1 < weight) {
-						weight = weight1;
-						node = node1;
+					var openNode = openList[i];
+					var estimate = Point.Distance( openNode.point, to ) + openNode.weight;
+					if (estimate < weight) {
+						weight = estimate;
+						node = openNode;
 					}
 				}
 				if ( node != null ) {
 					if ( node.point.Equals(to) ) {
-						var nodes = new List<Point>();
+						var path = new List<Point>();
 						for ( ; node != null; node = node.parent) {
-							nodes.Add(node.point);
+							path.Add(node.point);
 						}
-						return nodes;
+						return path;
 					} else {
 						closedList.Add(node);
 						openList.Remove(node);
 						var nodes = GetNodesAround( node.point, mask );
 						for (int i = 0; i < nodes.Count; i++) {
-							var node1 = nodes[i];
-							if ( !closedList.Contains( node1 ) ) {
-								if ( openList.Contains( node1 ) ) {
+							var neighbour = nodes[i];
+							if ( !closedList.Contains( neighbour ) ) {
+								if ( openList.Contains( neighbour ) ) {
 									// Entering a tile costs that tile's own weight.
-									var weight1 = node.weight + GetWeightFast( node1.point );
-									if ( node1.weight > weight1 ) {
-										node1.weight = weight1;
-										node1.parent = node;
+									var newWeight = node.weight + GetWeightFast( neighbour.point );
+									if ( neighbour.weight > newWeight ) {
+										neighbour.weight = newWeight;
+										neighbour.parent = node;
 									}
 								} else {
-									node1.weight = node.weight + GetWeightFast( node1.point );
-									node1.parent = node;
-									openList.Add(node1);
+									neighbour.weight = node.weight + GetWeightFast( neighbour.point );
+									neighbour.parent = node;
+									openList.Add(neighbour);
 								}
 							}
 						}
@@ -311,11 +311,11 @@ public class Pathfinder {
 	/// infinity.
 	/// </summary>
 	public float GetDistance( Point pointA, Point pointB ) {
-		var nodes = GetPath( pointA, pointB );
-		if ( nodes != null ) {
+		var path = GetPath( pointA, pointB );
+		if ( path != null ) {
 			var distance = 0f;
-			for (int i = 0; i < nodes.Count; i++) {
-				distance += GetWeightFast( nodes[i] );
+			for (int i = 0; i < path.Count; i++) {
+				distance += GetWeightFast( path[i] );
 			}
 			return distance;
 		} else {

@@ -560,7 +560,7 @@ public class PlayerBattleStage: PlayerControllerStage, AttackObserver
                 selectedElement = element;
 
                 var target = element as Target;
-                var offset = element.information;
+                var information = element.information;
 
                 if (target != null)
                 {
@@ -571,11 +571,11 @@ public class PlayerBattleStage: PlayerControllerStage, AttackObserver
                         if(actionPoints >= weapon.requiredPoints)
                         {
                             hud.actionPointsBar.MarkElements(actionPoints - weapon.requiredPoints, actionPoints);
-                            playerController.cursor.SelectTarget(target, offset.GetCenterOffset(), offset.GetSize(), offset.title, target.healthToInt, target.armorToInt);
+                            playerController.cursor.SelectTarget(target, information.GetCenterOffset(), information.GetSize(), information.title, target.healthToInt, target.armorToInt);
                         }
                         else
                         {
-                            playerController.cursor.SelectTarget(target, offset.GetCenterOffset(), offset.GetSize(), offset.title, target.healthToInt, target.armorToInt);
+                            playerController.cursor.SelectTarget(target, information.GetCenterOffset(), information.GetSize(), information.title, target.healthToInt, target.armorToInt);
                         }
                     }
                     else
@@ -591,12 +591,12 @@ public class PlayerBattleStage: PlayerControllerStage, AttackObserver
                             if (actionPoints - path.Count >= weapon.requiredPoints)
                             {
                                 hud.actionPointsBar.MarkElements(actionPoints - path.Count - weapon.requiredPoints, actionPoints);
-                                playerController.cursor.SelectTarget(target, offset.GetCenterOffset(), offset.GetSize(), offset.title, target.healthToInt, target.armorToInt, path, Mathf.Min(actionPoints, path.Count));
+                                playerController.cursor.SelectTarget(target, information.GetCenterOffset(), information.GetSize(), information.title, target.healthToInt, target.armorToInt, path, Mathf.Min(actionPoints, path.Count));
                             }
                             else
                             {
                                 hud.actionPointsBar.MarkElements(actionPoints - path.Count, actionPoints);
-                                playerController.cursor.SelectTarget(target, offset.GetCenterOffset(), offset.GetSize(), offset.title, target.healthToInt, target.armorToInt, path, Mathf.Min(actionPoints, path.Count));
+                                playerController.cursor.SelectTarget(target, information.GetCenterOffset(), information.GetSize(), information.title, target.healthToInt, target.armorToInt, path, Mathf.Min(actionPoints, path.Count));
                             }
                             rallyPoint.SetPathToTarget(path, actionPoints);
                         }
@@ -616,11 +616,11 @@ public class PlayerBattleStage: PlayerControllerStage, AttackObserver
                     var itemBox = element as ItemBox;
                     if (itemBox != null)
                     {
-                        playerController.cursor.SelectElement(itemBox, offset.GetCenterOffset(), offset.GetSize(), offset.title, itemBox.owner);
+                        playerController.cursor.SelectElement(itemBox, information.GetCenterOffset(), information.GetSize(), information.title, itemBox.owner);
                     }
                     else
                     {
-                        playerController.cursor.SelectElement(element, offset.GetCenterOffset(), offset.GetSize(), offset.title, false);
+                        playerController.cursor.SelectElement(element, information.GetCenterOffset(), information.GetSize(), information.title, false);
                     }
                     hud.actionPointsBar.MarkElements(-1, -1);
                 }

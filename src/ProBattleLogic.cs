@@ -173,7 +173,7 @@ public class ProBattleLogic : BattleBehaviourLogic
     {
         ObstacleCover result = null;
         ObstacleCover[] covers = map.covers;
-        Vector3 vector = (point - target).normalized;
+        Vector3 direction = (point - target).normalized;
         // Starting maxDot at 0 means only attack points on the unit's side of the target can win.
         // The method returns null when none qualify.
         float maxDot = 0f;
@@ -185,7 +185,7 @@ public class ProBattleLogic : BattleBehaviourLogic
                 Vector3 attackPoint = obstacleCover.GetAttackPoint(target);
                 if (Utils.IsRangeLow(attackPoint, target, range) && map.CheckPoint(attackPoint, 0.5f))
                 {
-                    float dot = Vector3.Dot(vector, (attackPoint - target).normalized);
+                    float dot = Vector3.Dot(direction, (attackPoint - target).normalized);
                     if (dot > maxDot)
                     {
                         maxDot = dot;

@@ -27,16 +27,16 @@ public class QuestHelper : MonoBehaviour
 	{
 		for (int i = 0; i < itemSpawners.Length; i++)
 		{
-			ItemSpawner item = itemSpawners[i];
+			ItemSpawner itemSpawner = itemSpawners[i];
 			// The key is written once the item is given. Until then, a spawner is picked again on
 			// each Awake.
-			if (!PlayerPrefs.HasKey(string.Format(ITEM_SPAWNER_FORMAT, Player.id, item.item.name)))
+			if (!PlayerPrefs.HasKey(string.Format(ITEM_SPAWNER_FORMAT, Player.id, itemSpawner.item.name)))
 			{
-				WastelanderSpawner s = item.randomSpawner;
-				s.onWastelanderSpawned += OnWastelanderSpawned;
+				WastelanderSpawner spawner = itemSpawner.randomSpawner;
+				spawner.onWastelanderSpawned += OnWastelanderSpawned;
 				// Chosen spawners must be distinct, since Dictionary.Add throws on a duplicate
 				// key.
-				spawnersMap.Add(s, item);
+				spawnersMap.Add(spawner, itemSpawner);
 			}
 		}
 	}
@@ -60,11 +60,11 @@ public class QuestHelper : MonoBehaviour
 		{
 			for (int i = 0; i < itemSpawners.Length; i++)
 			{
-				ItemSpawner item = itemSpawners[i];
-				if (item != null)
+				ItemSpawner itemSpawner = itemSpawners[i];
+				if (itemSpawner != null)
 				{
 					// Fills the hidden name so Inspector array entries show the item's name.
-					item.name = item.item != null ? item.item.name : "Null";
+					itemSpawner.name = itemSpawner.item != null ? itemSpawner.item.name : "Null";
 				}
 			}
 		}

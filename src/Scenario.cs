@@ -552,13 +552,13 @@ public class Scenario : MonoBehaviour
 				loseItems.Remove(item);
 			}
 
-			int tail = Mathf.RoundToInt(loseItems.Count * recallSaveRate.Lerp (1 - player.GetProgress()));
-			while (tail > 0) 
+			int keepCount = Mathf.RoundToInt(loseItems.Count * recallSaveRate.Lerp (1 - player.GetProgress()));
+			while (keepCount > 0) 
 			{
 				Item item = loseItems[UnityEngine.Random.Range(0, loseItems.Count)];
 				recallStorage.PutItem (item);
 				loseItems.Remove (item);
-				tail--;
+				keepCount--;
 			}
 		}
 		else

@@ -33,9 +33,9 @@ public class SceneResources : MonoBehaviour {
 			var queue = resources[name];
 			if ( queue.Count > 0 ) {
 				var gameObject = queue.Dequeue();
-				var transform1 = gameObject.transform;
-				transform1.position = position;
-				transform1.rotation = rotation;
+				var itemTransform = gameObject.transform;
+				itemTransform.position = position;
+				itemTransform.rotation = rotation;
 				return gameObject;
 			}
 		}
